@@ -24,8 +24,8 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                     gdtFeatureCollection.Add(_fromFeatures[i]);
                 }
             }
-            GeoPoint point = new GeoPoint();
-            double value = MoveAndMeasure(type, result, point);
+            GeoPoint nomPoint = new GeoPoint();
+            double value = MoveAndMeasure(type, result, nomPoint);
             double val = result.NominalValue;
             bool primaryFaceIntersection;
 
@@ -493,7 +493,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
             }
             else if (type == TaComputeType.Minimum)
             {
-                result.NominalPointMinimum.XYZ(point.X, point.Y, point.Z);
+                result.NominalPointMinimum.XYZ(nomPoint.X, nomPoint.Y, nomPoint.Z);
                 result.MinimumValue = value;
                 double max = 0.0;
                 double min = Rss(true, result.PartResultsMinimum, primaryFaceIntersection, ref max);
@@ -502,11 +502,11 @@ namespace SolidWorks.ToleranceAnalysisMinMax
             }
             else if (type == TaComputeType.Maximum)
             {
-                result.NominalPointMaximum.XYZ(point.X, point.Y, point.Z);
+                result.NominalPointMaximum.XYZ(nomPoint.X, nomPoint.Y, nomPoint.Z);
                 result.MaximumValue = value;
                 double max = 0.0;
                 double min = Rss(false, result.PartResultsMaximum, primaryFaceIntersection, ref max);
-                if (_measurement.Criteria == MeasurementCriteria.Linear)
+                if (_measurement.Criteria == TaMeasurement.TaMeasurementCriteria.MaxMin)
                 {
                     result.RssValueMaximum = val + max + min;
                 }

@@ -105,7 +105,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                     else if (_computation.Measurement.ImpliedOrientations && AxisShiftPos(ortTolCheck))
                     {
                         double tolVal = AxisShiftTolerance(ortTolCheck);
-                        double modVal = AxisShiftModifier(ortTolCheck);
+                        double modVal = (double)AxisShiftModifier(ortTolCheck);
                         if (tolVal < ortTolVal)
                         {
                             ortTolVal = tolVal;

@@ -2,8 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using MidaVex.GdtAnalysis;
-using MidaVex.Geometry;
+using PrizMetrik.GdtAnalysis;
+using PrizMetrik.Geometry;
 
 namespace SolidWorks.ToleranceAnalysisMinMax
 {

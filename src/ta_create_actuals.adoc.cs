@@ -1,6 +1,5 @@
 namespace SolidWorks.ToleranceAnalysisMinMax
 {
-    [System.Runtime.InteropServices.GuidAttribute("58E9F721-F22E-40DE-8AD0-87E423738834")]
     public partial class TaCreateActuals
     {
 

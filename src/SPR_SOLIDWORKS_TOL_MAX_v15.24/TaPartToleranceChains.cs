@@ -1,6 +1,6 @@
 using System;
-using MidaVex.Geometry;
-using MidaVex.GdtAnalysisSupport;
+using PrizMetrik.Geometry;
+using PrizMetrik.GdtAnalysisSupport;
 using System.Runtime.InteropServices;
 
 namespace SolidWorks.ToleranceAnalysisMinMax

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using MidaVex.Geometry;
-using MidaVex.GdtAnalysis;
-using MidaVex.GdtAnalysisSupport;
+using PrizMetrik.Geometry;
+using PrizMetrik.GdtAnalysis;
+using PrizMetrik.GdtAnalysisSupport;
 using System.Runtime.InteropServices;
 
 namespace SolidWorks.ToleranceAnalysisMinMax

@@ -1,9 +1,8 @@
 using System;
 
-using MidaVex.Geometry;
-using MidaVex.GeoDmlSupport;
-using MidaVex.GdtAnalysis;
-using MidaVex.GdtAnalysisSupport;
+using PrizMetrik.Geometry;
+using PrizMetrik.GdtAnalysis;
+using PrizMetrik.GdtAnalysisSupport;
 using System.Collections;
 
 namespace SolidWorks.ToleranceAnalysisMinMax
@@ -110,14 +109,14 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 					    ClosedSlotShift(type, theVFeat, 
 						    theVFeat.XControls[a], 
 						    theVFeat.YControls[b], loopDirection, 
-						    out groupTolerance, out groupMinimum,
-						    out groupWorstCasePosition, 
-						    currentGroupMoveVector, out dMoveDist, 
+						    ref groupTolerance, ref groupMinimum,
+						    ref groupWorstCasePosition, 
+						    currentGroupMoveVector, ref dMoveDist, 
 						    feature, 
-                out currentWidthOKGroup,
-                out finalToleranceShiftGroup,
-                out currentLengthOKGroup,
-                out finalLengthShiftGroup,
+                ref currentWidthOKGroup,
+                ref finalToleranceShiftGroup,
+                ref currentLengthOKGroup,
+                ref finalLengthShiftGroup,
                 coplanarControlsGroup);
 					    if(groupTolerance < dDistMoved || dDistMoved == 0.0 || 
                 bestFirstMove)
@@ -165,13 +164,13 @@ namespace SolidWorks.ToleranceAnalysisMinMax
               new GdtAnnotationCollection();
             ClosedSlotShift(type, theVFeat, theVFeat.XControls[a], 
 						    theVFeat.XControls[a],
-						    loopDirection, out dDistLim, out minimum, 
-						    out groupWorstCasePosition, groupMoveVector,
-						    out dDist, feature,
-                out currentWidthOKGroup,
-                out finalToleranceShiftGroup,
-                out currentLengthOKGroup,
-                out finalLengthShiftGroup,
+						    loopDirection, ref dDistLim, ref minimum, 
+						    ref groupWorstCasePosition, groupMoveVector,
+						    ref dDist, feature,
+                ref currentWidthOKGroup,
+                ref finalToleranceShiftGroup,
+                ref currentLengthOKGroup,
+                ref finalLengthShiftGroup,
                 coplanarControlsGroup);
 					if(dDistLim < dDistMoved || dDistMoved == 0.0 || bestFirstMove)
 					{
@@ -208,13 +207,13 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                            new GdtAnnotationCollection();
               ClosedSlotShift(type, theVFeat, theVFeat.YControls[a], 
 						    theVFeat.YControls[a],
-						    loopDirection, out dDistLim, out minimum, 
-						    out groupWorstCasePosition, groupMoveVector,
-						    out dDist, feature,
-                out currentWidthOKGroup,
-                out finalToleranceShiftGroup,
-                out currentLengthOKGroup,
-                out finalLengthShiftGroup,
+						    loopDirection, ref dDistLim, ref minimum, 
+						    ref groupWorstCasePosition, groupMoveVector,
+						    ref dDist, feature,
+                ref currentWidthOKGroup,
+                ref finalToleranceShiftGroup,
+                ref currentLengthOKGroup,
+                ref finalLengthShiftGroup,
                 coplanarControlsGroup);
 					if(dDistLim < dDistMoved || dDistMoved == 0.0 || bestFirstMove)
 					{
@@ -380,7 +379,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 			      double increments = 0.0;
 			      ArrayList points = new ArrayList();
 			      GeoUnitVector orientationAxis = GetOrientationVector(angle, 
-            feat, toleranceInterval, out increments, points);
+            feat, toleranceInterval, ref increments, points);
 			      if(orientationAxis != null)
 			      {
 				      for(int i=0;i<points.Count;i++)
@@ -583,7 +582,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 		    {
 			    dOuterLimit = (theProfiles[c] as GdtProfile).OuterToleranceValue;
           outerOutTrans = ComputeTransform(theProfiles[c] as GdtWithDatums, 
-            direction, null, null, out dLimitOut, coplanarControls, 
+            direction, null, null, ref dLimitOut, coplanarControls, 
             _computation.Measurement.DoOrientations);
 			    innerProf = theProfiles[c] as GdtProfile;
 		    }
@@ -593,7 +592,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 			    dLimit = (theProfiles[c] as GdtProfile).Tolerance
             - (theProfiles[c] as GdtProfile).OuterToleranceValue;
           outerInTrans = ComputeTransform(theProfiles[c] as GdtWithDatums, 
-            direction, null, null, out dLimitIn, coplanarControls, 
+            direction, null, null, ref dLimitIn, coplanarControls, 
             _computation.Measurement.DoOrientations);
 			    outerProf = theProfiles[c] as GdtProfile;
 		    }
@@ -604,7 +603,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 				    dOuterLimit = (theProfiles[c] as
             GdtCompositeLineProfile).OuterToleranceValueLowerTier;
   				  outerOutTrans = ComputeTransform(theProfiles[c] as GdtWithDatums, 
-              direction, null, null, out dLimitOut, coplanarControls,
+              direction, null, null, ref dLimitOut, coplanarControls,
               _computation.Measurement.DoOrientations);
 				    innerProf = theProfiles[c] as GdtProfile;
 			    }
@@ -615,7 +614,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 				    dLimit = (theProfiles[c] as GdtCompositeLineProfile).ToleranceLowerTier - 
             (theProfiles[c] as GdtCompositeLineProfile).OuterToleranceValueLowerTier;
 				    outerInTrans = ComputeTransform(theProfiles[c] as GdtWithDatums, 
-              direction, null, null, out dLimitIn, coplanarControls, 
+              direction, null, null, ref dLimitIn, coplanarControls, 
               _computation.Measurement.DoOrientations);
 				    outerProf = theProfiles[c] as GdtProfile;
 			    }
@@ -628,7 +627,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 				    dOuterLimit = (theProfiles[c] as 
             GdtCompositeSurfaceProfile).OuterToleranceValueLowerTier;
 				    outerOutTrans = ComputeTransform(theProfiles[c] as GdtWithDatums, 
-              direction, null, null, out dLimitOut, coplanarControls, 
+              direction, null, null, ref dLimitOut, coplanarControls, 
               _computation.Measurement.DoOrientations);
 				    innerProf = theProfiles[c] as GdtProfile;
 			    }
@@ -640,7 +639,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
             (theProfiles[c] as GdtCompositeSurfaceProfile).OuterToleranceValueLowerTier;
 				    outerInTrans = 
               ComputeTransform(theProfiles[c] as GdtWithDatums, direction, null, null, 
-              out dLimitIn, coplanarControls, _computation.Measurement.DoOrientations);
+              ref dLimitIn, coplanarControls, _computation.Measurement.DoOrientations);
 				    outerProf = theProfiles[c] as GdtProfile;
 			    }
 		    }

@@ -5,8 +5,6 @@ using System.Runtime.InteropServices;
 using PrizMetrik.Geometry;
 using PrizMetrik.GdtAnalysis;
 
-using APSmartRead;
-using PZUtility = PrizMetrik.Utility;
 
 namespace SolidWorks.ToleranceAnalysisMinMax
 {

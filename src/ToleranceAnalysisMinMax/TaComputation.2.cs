@@ -1,18 +1,13 @@
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Windows.Forms;
-using APSmartRead;
-using GdtAnalysis.Net.Driver;
 using PrizMetrik.GdtAnalysis;
 using PrizMetrik.Geometry;
-using PrizMetrik.Graphics.Common;
-using PZUtility = PrizMetrik.Utility;
 
 namespace SolidWorks.ToleranceAnalysisMinMax
 {
   [Guid("7E0587D3-2307-4065-825B-D6FA7C7A5268")]
-  public class TaComputation
+  public partial class TaComputation
   {
     private static GdtDistanceBetween _distb = new GdtDistanceBetween();
     private static GdtPoint _fromGdtPoint = new GdtPoint();

@@ -1,9 +1,8 @@
 using System;
 using System.Linq;
-using MidaVex.GdtAnalysis;
-using MidaVex.GdtAnalysisSupport;
-using MidaVex.Geometry;
-using MidaVex.GenerativeToleranceSchemes;
+using PrizMetrik.GdtAnalysis;
+using PrizMetrik.GdtAnalysisSupport;
+using PrizMetrik.Geometry;
 
 namespace SolidWorks.ToleranceAnalysisMinMax
 {

@@ -6,16 +6,13 @@ using System.Runtime.InteropServices;
 
 namespace SolidWorks.ToleranceAnalysisMinMax
 {
-    [Guid("58E9F721-F22E-40DE-8AD0-87E423738834")]
-    public class TaCreateActuals
+    public partial class TaCreateActuals
     {
         ////////////////////////////////////////
         //
         //  Variables for the From method
         //
         ////////////////////////////////////////
-        bool isFrom;                    // true if a the results are of type from, false otherwise
-        TaAssemblyFeatureCollection fromPatterns;     // For from analysis, this is the patterns that could move
 
         /////////////////////////////////////////
         //

@@ -54,7 +54,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 				{
 					CreateNominalFeatureForAssemblyObject(assembly.AssemblyParts[lc]);
 				}
-				if (type != TaComputeType.Actual) 
+				if (type != TaComputeType.Nominal) 
 				{
 					ManipulateAssemblyWithRawMeasurement(type, assembly, measurement, result, 
 						fromChainFeatures, floatDir);

@@ -17,7 +17,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 			GeoTransform trf = new GeoTransform();
 			TaAssemblyObjectResultCollection resultCollection = null;
 			GeoUnitVector direction = null;
-			if(type != TaComputeType.Baseline)
+			if(type != TaComputeType.Nominal)
 			{
 				if(type == TaComputeType.Maximum)
 				{
@@ -243,7 +243,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 				{
 					for(int i=0; i<gdtAppPrimDatums.Count; i++)
 					{
-						hadFloatingFeat.Add(this.SetHighPoints(gdtAppPrimDatums[i].Datum.Feature, null, partTrf));
+						hadFloatingFeat.Add(SetHighPoints(gdtAppPrimDatums[i].Datum.Feature, null, partTrf));
 					}
 					for(int i=0; i<gdtAppSecDatums.Count; i++)
 					{
@@ -260,7 +260,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 						{
 							bPts = asmFeats.TransformSecondaryBoundaryPoints(trfToUse, bPts);
 						}
-						hadFloatingFeat2.Add(this.SetHighPoints(gdtAppSecDatums[i].Datum.Feature, bPts, trfToUse));
+						hadFloatingFeat2.Add(SetHighPoints(gdtAppSecDatums[i].Datum.Feature, bPts, trfToUse));
 					}
 					for(int i=0; i<gdtAppTerDatums.Count; i++)
 					{
@@ -276,7 +276,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 						{
 							bPts = asmFeats.TransformTertiaryBoundaryPoints(trfToUse, bPts);
 						}
-						hadFloatingFeat3.Add(this.SetHighPoints(gdtAppTerDatums[i].Datum.Feature, bPts, trfToUse));
+						hadFloatingFeat3.Add(SetHighPoints(gdtAppTerDatums[i].Datum.Feature, bPts, trfToUse));
 					}
 				}
 			}
@@ -287,21 +287,21 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 			{
 				if((bool)hadFloatingFeat[i])
 				{
-					this.ClearCompPts(gdtAppPrimDatums[i].Datum.Feature);
+					ClearCompPts(gdtAppPrimDatums[i].Datum.Feature);
 				}
 			}
 			for(int i=0; i<hadFloatingFeat2.Count; i++)
 			{
 				if((bool)hadFloatingFeat2[i])
 				{
-					this.ClearCompPts(gdtAppSecDatums[i].Datum.Feature);
+					ClearCompPts(gdtAppSecDatums[i].Datum.Feature);
 				}
 			}
 			for(int i=0; i<hadFloatingFeat3.Count; i++)
 			{
 				if((bool)hadFloatingFeat3[i])
 				{
-					this.ClearCompPts(gdtAppTerDatums[i].Datum.Feature);
+					ClearCompPts(gdtAppTerDatums[i].Datum.Feature);
 				}
 			}
 
@@ -354,7 +354,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 						}
 					}
 				}
-				else if(type != TaComputeType.Baseline) //decrease shift value
+				else if(type != TaComputeType.Nominal) //decrease shift value
 				{
 					GeoUnitVector planeDir = new GeoUnitVector(-this._floatDir.I, -this._floatDir.J, -this._floatDir.K);
 					if (partTrf != null)
@@ -460,7 +460,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 				trf = nomTrf.Transform(actTrf);
 
 
-				if(type != TaComputeType.Baseline && !this._measurement.DoOrientations && partTrf == null)
+				if(type != TaComputeType.Nominal && !this._measurement.DoOrientations && partTrf == null)
 				{
 					#region solve for possibly floating features
 					/*

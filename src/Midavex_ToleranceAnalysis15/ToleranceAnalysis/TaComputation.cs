@@ -7,8 +7,8 @@ namespace SolidWorks.ToleranceAnalysisMinMax
     public partial class TaComputation
     {
 
-        private void ApplyFloatSize(TaComputeType type, MidaVex.GdtAnalysis.GdtFeature feature, MidaVex.GdtAnalysis.GdtFeature origFeat,
-            TaAssemblyPartFeature Fastener, TaToleranceAnalysisResult results, TaAssemblyFeatureCollection floated, bool measurementFeature, ref MidaVex.GdtAnalysis.GdtAnnotation createdSize)
+        private void ApplyFloatSize(TaComputeType type, PrizMetrik.GdtAnalysis.GdtFeature feature, PrizMetrik.GdtAnalysis.GdtFeature origFeat,
+            TaAssemblyPartFeature Fastener, TaToleranceAnalysisResult results, TaAssemblyFeatureCollection floated, bool measurementFeature, ref PrizMetrik.GdtAnalysis.GdtAnnotation createdSize)
         {
 
             TaAssemblyFeature asmFeature = null;
@@ -45,13 +45,13 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 }
             }
 
-            if (asmFeature != null && feature is MidaVex.GdtAnalysis.GdtCircle)
+            if (asmFeature != null && feature is PrizMetrik.GdtAnalysis.GdtCircle)
             {
-                MidaVex.GdtAnalysis.GdtCircle circ = feature as MidaVex.GdtAnalysis.GdtCircle;
-                MidaVex.GdtAnalysis.GdtDiameter diam = new MidaVex.GdtAnalysis.GdtDiameter();
+                PrizMetrik.GdtAnalysis.GdtCircle circ = feature as PrizMetrik.GdtAnalysis.GdtCircle;
+                PrizMetrik.GdtAnalysis.GdtDiameter diam = new PrizMetrik.GdtAnalysis.GdtDiameter();
                 diam.Feature = feature;
-                diam.Type = MidaVex.GdtAnalysis.GdtDimensionTolerance.GdtDimensionType.Size;
-                MidaVex.Geometry.GeoCircle circleCir = circ.GetActCircle();
+                diam.Type = PrizMetrik.GdtAnalysis.GdtDimensionTolerance.GdtDimensionType.Size;
+                PrizMetrik.Geometry.GeoCircle circleCir = circ.GetActCircle();
 
                 if (circ.IsInner)
                 {
@@ -63,7 +63,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 
                         circ.SetActCircle(circleCir);
 
-                        (asmFeature.Feature as MidaVex.GdtAnalysis.GdtCircle).SetActCircle(circleCir);
+                        (asmFeature.Feature as PrizMetrik.GdtAnalysis.GdtCircle).SetActCircle(circleCir);
 
                         asmFeature.CanChangeSize = false;
                         asmFeature.EvaluatedSize = diam.UpperLimit;
@@ -97,7 +97,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 
                         circ.SetActCircle(circleCir);
 
-                        (asmFeature.Feature as MidaVex.GdtAnalysis.GdtCircle).SetActCircle(circleCir);
+                        (asmFeature.Feature as PrizMetrik.GdtAnalysis.GdtCircle).SetActCircle(circleCir);
 
                         asmFeature.CanChangeSize = false;
                         asmFeature.EvaluatedSize = diam.LowerLimit;
@@ -122,13 +122,13 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 createdSize = diam;
 
             }
-            else if (asmFeature != null && feature is MidaVex.GdtAnalysis.GdtCylinder)
+            else if (asmFeature != null && feature is PrizMetrik.GdtAnalysis.GdtCylinder)
             {
-                MidaVex.GdtAnalysis.GdtCylinder cyl = feature as MidaVex.GdtAnalysis.GdtCylinder;
-                MidaVex.GdtAnalysis.GdtDiameter diam = new MidaVex.GdtAnalysis.GdtDiameter();
+                PrizMetrik.GdtAnalysis.GdtCylinder cyl = feature as PrizMetrik.GdtAnalysis.GdtCylinder;
+                PrizMetrik.GdtAnalysis.GdtDiameter diam = new PrizMetrik.GdtAnalysis.GdtDiameter();
                 diam.Feature = feature;
-                diam.Type = MidaVex.GdtAnalysis.GdtDimensionTolerance.GdtDimensionType.Size;
-                MidaVex.Geometry.GeoCylinder cyls = cyl.GetActCylinder();
+                diam.Type = PrizMetrik.GdtAnalysis.GdtDimensionTolerance.GdtDimensionType.Size;
+                PrizMetrik.Geometry.GeoCylinder cyls = cyl.GetActCylinder();
 
                 if (cyl.IsInner)
                 {
@@ -142,7 +142,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 
                         cyl.SetActCylinder(cyls);
 
-                        (asmFeature.Feature as MidaVex.GdtAnalysis.GdtCylinder).SetActCylinder(cyls);
+                        (asmFeature.Feature as PrizMetrik.GdtAnalysis.GdtCylinder).SetActCylinder(cyls);
 
                         asmFeature.CanChangeSize = false;
                         asmFeature.EvaluatedSize = diam.UpperLimit;
@@ -176,7 +176,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                        
                         cyl.SetActCylinder(cyls);
 
-                        (asmFeature.Feature as MidaVex.GdtAnalysis.GdtCylinder).SetActCylinder(cyls);
+                        (asmFeature.Feature as PrizMetrik.GdtAnalysis.GdtCylinder).SetActCylinder(cyls);
 
                         asmFeature.CanChangeSize = false;
                         asmFeature.EvaluatedSize = diam.LowerLimit;
@@ -200,13 +200,13 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 }
                 createdSize = diam;
             }
-            else if (asmFeature != null && feature is MidaVex.GdtAnalysis.GdtCompoundWidth)
+            else if (asmFeature != null && feature is PrizMetrik.GdtAnalysis.GdtCompoundWidth)
             {
-                MidaVex.GdtAnalysis.GdtCompoundWidth slot = feature as MidaVex.GdtAnalysis.GdtCompoundWidth;
-                MidaVex.GdtAnalysis.GdtWidth widt = new MidaVex.GdtAnalysis.GdtWidth();
+                PrizMetrik.GdtAnalysis.GdtCompoundWidth slot = feature as PrizMetrik.GdtAnalysis.GdtCompoundWidth;
+                PrizMetrik.GdtAnalysis.GdtWidth widt = new PrizMetrik.GdtAnalysis.GdtWidth();
                 widt.Feature = feature;
-                widt.Type = MidaVex.GdtAnalysis.GdtDimensionTolerance.GdtDimensionType.Size;
-                MidaVex.Geometry.GeoOpenSlot slt = slot.GetActCompoundWidth();
+                widt.Type = PrizMetrik.GdtAnalysis.GdtDimensionTolerance.GdtDimensionType.Size;
+                PrizMetrik.Geometry.GeoOpenSlot slt = slot.GetActCompoundWidth();
 
                 if (slot.IsInner)
                 {
@@ -219,7 +219,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 
                         slot.SetActCompoundWidth(slt);
 
-                        (asmFeature.Feature as MidaVex.GdtAnalysis.GdtCompoundWidth).SetActCompoundWidth(slt);
+                        (asmFeature.Feature as PrizMetrik.GdtAnalysis.GdtCompoundWidth).SetActCompoundWidth(slt);
 
                         asmFeature.CanChangeSize = false;
                         asmFeature.EvaluatedSize = widt.UpperLimit;
@@ -251,7 +251,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         slt.XYZIJK(slt.X, slt.Y, slt.Z, slt.I, slt.J, slt.K, widt.LowerLimit);
                         slot.SetActCompoundWidth(slt);
 
-                        (asmFeature.Feature as MidaVex.GdtAnalysis.GdtCompoundWidth).SetActCompoundWidth(slt);
+                        (asmFeature.Feature as PrizMetrik.GdtAnalysis.GdtCompoundWidth).SetActCompoundWidth(slt);
 
                         asmFeature.CanChangeSize = false;
                         asmFeature.EvaluatedSize = widt.LowerLimit;
@@ -275,13 +275,13 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 }
                 createdSize = widt;
             }
-            else if (asmFeature != null && feature is MidaVex.GdtAnalysis.GdtCompoundClosedSlot3D)
+            else if (asmFeature != null && feature is PrizMetrik.GdtAnalysis.GdtCompoundClosedSlot3D)
             {
-                MidaVex.GdtAnalysis.GdtCompoundClosedSlot3D slot = feature as MidaVex.GdtAnalysis.GdtCompoundClosedSlot3D;
-                MidaVex.GdtAnalysis.GdtWidth widt = new MidaVex.GdtAnalysis.GdtWidth();
+                PrizMetrik.GdtAnalysis.GdtCompoundClosedSlot3D slot = feature as PrizMetrik.GdtAnalysis.GdtCompoundClosedSlot3D;
+                PrizMetrik.GdtAnalysis.GdtWidth widt = new PrizMetrik.GdtAnalysis.GdtWidth();
                 widt.Feature = feature;
-                widt.Type = MidaVex.GdtAnalysis.GdtDimensionTolerance.GdtDimensionType.Size;
-                MidaVex.Geometry.GeoClosedSlot slt = slot.GetActClosedSlot();
+                widt.Type = PrizMetrik.GdtAnalysis.GdtDimensionTolerance.GdtDimensionType.Size;
+                PrizMetrik.Geometry.GeoClosedSlot slt = slot.GetActClosedSlot();
 
                 if (slot.IsInner)
                 {
@@ -295,7 +295,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         slot.SetActClosedSlot(slt);
 
 
-                        (asmFeature.Feature as MidaVex.GdtAnalysis.GdtCompoundClosedSlot3D).SetActClosedSlot(slt);
+                        (asmFeature.Feature as PrizMetrik.GdtAnalysis.GdtCompoundClosedSlot3D).SetActClosedSlot(slt);
 
                         asmFeature.CanChangeSize = false;
                         asmFeature.EvaluatedSize = widt.UpperLimit;
@@ -327,7 +327,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         slt.XYZIJK(slt.Type, slt.X, slt.Y, slt.Z, slt.I, slt.J, slt.K, slt.LongitudeI, slt.LongitudeJ, slt.LongitudeK, slt.Length, widt.LowerLimit);
                         slot.SetActClosedSlot(slt);
 
-                        (asmFeature.Feature as MidaVex.GdtAnalysis.GdtCompoundClosedSlot3D).SetActClosedSlot(slt);
+                        (asmFeature.Feature as PrizMetrik.GdtAnalysis.GdtCompoundClosedSlot3D).SetActClosedSlot(slt);
 
                         asmFeature.CanChangeSize = false;
                         asmFeature.EvaluatedSize = widt.LowerLimit;
@@ -351,13 +351,13 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 }
                 createdSize = widt;
             }
-            else if (asmFeature != null && feature is MidaVex.GdtAnalysis.GdtCompoundNotch)
+            else if (asmFeature != null && feature is PrizMetrik.GdtAnalysis.GdtCompoundNotch)
             {
-                MidaVex.GdtAnalysis.GdtCompoundNotch slot = feature as MidaVex.GdtAnalysis.GdtCompoundNotch;
-                MidaVex.GdtAnalysis.GdtWidth widt = new MidaVex.GdtAnalysis.GdtWidth();
+                PrizMetrik.GdtAnalysis.GdtCompoundNotch slot = feature as PrizMetrik.GdtAnalysis.GdtCompoundNotch;
+                PrizMetrik.GdtAnalysis.GdtWidth widt = new PrizMetrik.GdtAnalysis.GdtWidth();
                 widt.Feature = feature;
-                widt.Type = MidaVex.GdtAnalysis.GdtDimensionTolerance.GdtDimensionType.Size;
-                MidaVex.Geometry.GeoNotch slt = slot.GetActNotch();
+                widt.Type = PrizMetrik.GdtAnalysis.GdtDimensionTolerance.GdtDimensionType.Size;
+                PrizMetrik.Geometry.GeoNotch slt = slot.GetActNotch();
 
                 if (slot.IsInner)
                 {
@@ -370,7 +370,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 
                         slot.SetActNotch(slt);
 
-                        (asmFeature.Feature as MidaVex.GdtAnalysis.GdtCompoundNotch).SetActNotch(slt);
+                        (asmFeature.Feature as PrizMetrik.GdtAnalysis.GdtCompoundNotch).SetActNotch(slt);
 
                         asmFeature.CanChangeSize = false;
                         asmFeature.EvaluatedSize = widt.UpperLimit;
@@ -402,7 +402,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         slt.XYZIJK(slt.Type, slt.X, slt.Y, slt.Z, slt.I, slt.J, slt.K, slt.LongitudeI, slt.LongitudeJ, slt.LongitudeK, slt.Length, widt.LowerLimit);
                         slot.SetActNotch(slt);
 
-                        (asmFeature.Feature as MidaVex.GdtAnalysis.GdtCompoundNotch).SetActNotch(slt);
+                        (asmFeature.Feature as PrizMetrik.GdtAnalysis.GdtCompoundNotch).SetActNotch(slt);
 
                         asmFeature.CanChangeSize = false;
                         asmFeature.EvaluatedSize = widt.LowerLimit;
@@ -426,25 +426,25 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 }
                 createdSize = widt;
             }
-            else if (asmFeature != null && feature is MidaVex.GdtAnalysis.GdtCompoundHole)
+            else if (asmFeature != null && feature is PrizMetrik.GdtAnalysis.GdtCompoundHole)
             {
-                MidaVex.GdtAnalysis.GdtCompoundHole comp = feature as MidaVex.GdtAnalysis.GdtCompoundHole;
-                if (comp.CompoundType() == MidaVex.GdtAnalysis.GdtCompoundHole.GdtCompoundHoleType.InLine || comp.CompoundType() == MidaVex.GdtAnalysis.GdtCompoundHole.GdtCompoundHoleType.InLineWithStepChange)
+                PrizMetrik.GdtAnalysis.GdtCompoundHole comp = feature as PrizMetrik.GdtAnalysis.GdtCompoundHole;
+                if (comp.CompoundType() == PrizMetrik.GdtAnalysis.GdtCompoundHole.GdtCompoundHoleType.InLine || comp.CompoundType() == PrizMetrik.GdtAnalysis.GdtCompoundHole.GdtCompoundHoleType.InLineWithStepChange)
                 {
-                    MidaVex.GdtAnalysis.GdtAppliedFeatureCollection feat = comp.GetSubFeatures();
-                    MidaVex.GdtAnalysis.GdtCylinder applyFeat = null;
+                    PrizMetrik.GdtAnalysis.GdtAppliedFeatureCollection feat = comp.GetSubFeatures();
+                    PrizMetrik.GdtAnalysis.GdtCylinder applyFeat = null;
 
                     double smallest = Double.MaxValue;
                     int idx = 0;
                     for (int i = 0; i < feat.Count; i++)
                     {
 
-                        MidaVex.GdtAnalysis.GdtAppliedFeature f = feat[i];
+                        PrizMetrik.GdtAnalysis.GdtAppliedFeature f = feat[i];
 
-                        if (f.Feature is MidaVex.GdtAnalysis.GdtCylinder)
+                        if (f.Feature is PrizMetrik.GdtAnalysis.GdtCylinder)
                         {
-                            MidaVex.GdtAnalysis.GdtCylinder cylindr = f.Feature as MidaVex.GdtAnalysis.GdtCylinder;
-                            MidaVex.Geometry.GeoCylinder cyl = cylindr.GetNomCylinder();
+                            PrizMetrik.GdtAnalysis.GdtCylinder cylindr = f.Feature as PrizMetrik.GdtAnalysis.GdtCylinder;
+                            PrizMetrik.Geometry.GeoCylinder cyl = cylindr.GetNomCylinder();
                             if (cyl.R < smallest)
                             {
                                 smallest = cyl.R;
@@ -455,7 +455,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                     }
                     if (applyFeat != null)
                     {
-                        MidaVex.GdtAnalysis.GdtAppliedFeatureCollection origSubFeatures = (origFeat as MidaVex.GdtAnalysis.GdtCompoundHole).GetSubFeatures();
+                        PrizMetrik.GdtAnalysis.GdtAppliedFeatureCollection origSubFeatures = (origFeat as PrizMetrik.GdtAnalysis.GdtCompoundHole).GetSubFeatures();
                         this.ApplyFloatSize(type, applyFeat, origSubFeatures[idx].Feature, Fastener, results, floated, measurementFeature, ref createdSize);
 
                     }
@@ -463,7 +463,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 }
             }
         }
-        private TaAssemblyFeature FindAssemblyFeature(TaComputeType type,MidaVex.GdtAnalysis.GdtFeature feature, TaToleranceAnalysisResult results)
+        private TaAssemblyFeature FindAssemblyFeature(TaComputeType type,PrizMetrik.GdtAnalysis.GdtFeature feature, TaToleranceAnalysisResult results)
         {
 
 

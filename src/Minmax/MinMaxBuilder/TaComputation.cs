@@ -4,8 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace SolidWorks.ToleranceAnalysisMinMax
 {
-    [Guid("7E0587D3-2307-4065-825B-D6FA7C7A5268")]
-    public class TaComputation
+    public partial class TaComputation
     {
         private void FixHolePinFastener(TaComputeType type, TaToleranceAnalysisResult results, TaAssemblyPartFeature source, TaAssemblyPartFeature target)
         {

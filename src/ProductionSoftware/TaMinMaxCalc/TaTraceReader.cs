@@ -2,9 +2,9 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 
-using MidaVex.Geometry;
-using MidaVex.GdtAnalysis;
-using MidaVex.GdtAnalysisSupport;
+using PrizMetrik.Geometry;
+using PrizMetrik.GdtAnalysis;
+using PrizMetrik.GdtAnalysisSupport;
 
 namespace SolidWorks.ToleranceAnalysisMinMax
 {

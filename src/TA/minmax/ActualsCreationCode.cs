@@ -1,22 +1,15 @@
 using System;
 using System.Collections;
 using System.Runtime.InteropServices;
-using Microsoft.VisualBasic;
-using MidaVex.VB;
-using MidaVex.Geometry;
-using MidaVex.GdtAnalysisSupport;
+using PrizMetrik.Geometry;
+using PrizMetrik.GdtAnalysisSupport;
 using System.Diagnostics.CodeAnalysis;
-using MidaVex.GdtAnalysis;
-using MidaVex.Measurement;
-using MidaVex.AssemblyAnalysis;
+using PrizMetrik.GdtAnalysis;
 
 namespace SolidWorks.ToleranceAnalysisMinMax
 {
-    [Guid("58E9F721-F22E-40DE-8AD0-87E423738834")]
-    public class TaCreateActuals
+    public partial class TaCreateActuals
     {
-        public static Boolean ManipulateConstructSubFeatures = false;
-        TaAssemblyFeatureCollection fromPatterns;
 
         private GdtFeatureCollection RequiredChain(GdtFeatureCollection from, GdtFeatureCollection to, TaAssemblyFeatureCollection features, GeoUnitVector direction, ArrayList toChain)
         {

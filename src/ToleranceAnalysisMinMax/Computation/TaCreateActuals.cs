@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using PrizMetrik.GdtAnalysis;
 using PrizMetrik.Geometry;
 using PrizMetrik.GdtAnalysisSupport;
-using PrizMetrik.GdtAnalysis.BasicFormulas;
 namespace SolidWorks.ToleranceAnalysisMinMax
 {
     #region Actual creation

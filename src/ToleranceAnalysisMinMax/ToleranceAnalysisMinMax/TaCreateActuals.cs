@@ -7,7 +7,6 @@ using PrizMetrik.Geometry;
 
 namespace SolidWorks.ToleranceAnalysisMinMax
 {
-    [GuidAttribute("58E9F721-F22E-40DE-8AD0-87E423738834")]
     public partial class TaCreateActuals
     {
         private double MoveFeature(TaComputeType type, TaPart part, GdtFeature feature, GeoPoint origin, GeoUnitVector direction, ref double nominalShift, TaAssemblyFeature assyfeat)

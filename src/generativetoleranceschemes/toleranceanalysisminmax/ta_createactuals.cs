@@ -1,8 +1,8 @@
 namespace SolidWorks.ToleranceAnalysisMinMax
 {
-    using MidaVex.GdtAnalysis;
-    using MidaVex.GdtAnalysisSupport;
-    using MidaVex.Geometry;
+    using PrizMetrik.GdtAnalysis;
+    using PrizMetrik.GdtAnalysisSupport;
+    using PrizMetrik.Geometry;
     using System;
     using System.Collections;
 
@@ -55,7 +55,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                     GdtPosition position = theVFeat.ZControls[index] as GdtPosition;
                     bool attemptedChange = true;
                     double addedToTol = 0.0;
-                    double positionBonus = ComputeMcmBonus(theVFeat, position.Modifier, nomOpenSlot.Width, IsInside: true, openSlot.IsInner, ComputeZ: false, ref attemptedChange, ref addedToTol);
+                    double positionBonus = ComputeMcmBonus(theVFeat, position.Modifier, nomOpenSlot.Width, canMCM: true, openSlot.IsInner, length: false, ref attemptedChange, ref addedToTol);
                     if (positionBonus != 0.0 && feature.SizeDimension != null)
                     {
                         contributing.Add(feature.SizeDimension);
@@ -93,7 +93,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 GdtCompositePosition compositePosition = theVFeat.ZControls[index] as GdtCompositePosition;
                 bool compositeAttemptedChange = true;
                 double compositeAddedToTol = 0.0;
-                double compositeBonus = ComputeMcmBonus(theVFeat, compositePosition.Modifier, nomOpenSlot.Width, IsInside: true, openSlot.IsInner, ComputeZ: false, ref compositeAttemptedChange, ref compositeAddedToTol);
+                double compositeBonus = ComputeMcmBonus(theVFeat, compositePosition.Modifier, nomOpenSlot.Width, canMCM: true, openSlot.IsInner, length: false, ref compositeAttemptedChange, ref compositeAddedToTol);
                 if (compositeBonus != 0.0 && feature.SizeDimension != null)
                 {
                     contributing.Add(feature.SizeDimension);
@@ -193,7 +193,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                     GdtPosition position = theVFeat.ZControls[index] as GdtPosition;
                     bool attemptedChange = true;
                     double addedToTol = 0.0;
-                    double positionBonus = ComputeMcmBonus(theVFeat, position.Modifier, nomCompoundWidth.Width, IsInside: true, compoundWidth.IsInner, ComputeZ: false, ref attemptedChange, ref addedToTol);
+                    double positionBonus = ComputeMcmBonus(theVFeat, position.Modifier, nomCompoundWidth.Width, canMCM: true, compoundWidth.IsInner, length: false, ref attemptedChange, ref addedToTol);
                     if (positionBonus != 0.0 && feature.SizeDimension != null)
                     {
                         contributing.Add(feature.SizeDimension);
@@ -229,7 +229,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                     GdtCompositePosition compositePosition = theVFeat.ZControls[index] as GdtCompositePosition;
                     bool compositeAttemptedChange = true;
                     double compositeAddedToTol = 0.0;
-                    double compositeBonus = ComputeMcmBonus(theVFeat, compositePosition.Modifier, nomCompoundWidth.Width, IsInside: true, compoundWidth.IsInner, ComputeZ: false, ref compositeAttemptedChange, ref compositeAddedToTol);
+                    double compositeBonus = ComputeMcmBonus(theVFeat, compositePosition.Modifier, nomCompoundWidth.Width, canMCM: true, compoundWidth.IsInner, length: false, ref compositeAttemptedChange, ref compositeAddedToTol);
                     if (compositeBonus != 0.0 && feature.SizeDimension != null)
                     {
                         contributing.Add(feature.SizeDimension);
@@ -267,7 +267,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 GdtSymmetry symmetry = theVFeat.ZControls[index] as GdtSymmetry;
                 bool symmetryAttemptedChange = true;
                 double symmetryAddedToTol = 0.0;
-                double symmetryBonus = ComputeMcmBonus(theVFeat, symmetry.Modifier, nomCompoundWidth.Width, IsInside: true, compoundWidth.IsInner, ComputeZ: false, ref symmetryAttemptedChange, ref symmetryAddedToTol);
+                double symmetryBonus = ComputeMcmBonus(theVFeat, symmetry.Modifier, nomCompoundWidth.Width, canMCM: true, compoundWidth.IsInner, length: false, ref symmetryAttemptedChange, ref symmetryAddedToTol);
                 if (symmetryBonus != 0.0 && feature.SizeDimension != null)
                 {
                     contributing.Add(feature.SizeDimension);
@@ -324,7 +324,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 double seed = 0.0;
                 GdtAnnotation orientationControl = null;
                 GdtAnnotation bestControl = null;
-                double orientationTol = FindTheOrientation(part, compoundWidth, theVFeat, nomCompoundWidth.Width / 2.0, UseIn: true, compoundWidth.IsInner, ref canChangeSize, ref halfWidth, ref orientationFlag, ref seed, ref orientationControl);
+                double orientationTol = FindTheOrientation(part, compoundWidth, theVFeat, nomCompoundWidth.Width / 2.0, canMCM: true, compoundWidth.IsInner, ref canChangeSize, ref halfWidth, ref orientationFlag, ref seed, ref orientationControl);
                 double remaining = movedist - orientationTol / 2.0;
                 if (controlling != null && remaining < 0.0)
                 {

@@ -1,7 +1,6 @@
 namespace SolidWorks.ToleranceAnalysisMinMax
 {
 	using PrizMetrik.GdtAnalysis;
-	using PrizMetrik.GdtAnalysis.GTOL;
 	using PrizMetrik.GdtAnalysisSupport;
 	using PrizMetrik.Geometry;
 	using System;

@@ -1,9 +1,6 @@
-using MidaVex.Geometry;
-using MidaVex.GdtAnalysis;
-using MidaVex.GdtAnalysisSupport;
-using MidaVex.MathUtilities;
-using SolidWorks.Analysis.ToleranceAnalysisMinMax;
-using SolidWorks.Model.ToleranceComputations;
+using PrizMetrik.Geometry;
+using PrizMetrik.GdtAnalysis;
+using PrizMetrik.GdtAnalysisSupport;
 
 namespace SolidWorks.ToleranceAnalysisMinMax
 {

@@ -1,20 +1,8 @@
 using System;
 using System.Linq;
-using SolidWorks.Interop.sldworks;
-using MidaVex.Geometry;
-using MidaVex.GdtAnalysis;
-using MidaVex.ToleranceAnalysis;
-using MidaVex.Annotations;
-using MidaVex.DrawingAssist;
-using MidaVex.RuleBase;
-using GenerativeToleranceSchemes;
-using MidaVex.Annotations.Dimensions;
-using MidaVex.Utilities;
-using GdtAnalysis.Annotations;
-using MidaVex.GdtAnalysisSupport;
-using static GdtAnalysis.Annotations.GraphicDot;
-using static GdtAnalysis.Annotations.GraphicLine;
-using MidaVex.GdtAnalysisSupport.GeometricFeatures;
+using PrizMetrik.Geometry;
+using PrizMetrik.GdtAnalysis;
+using PrizMetrik.GdtAnalysisSupport;
 
 namespace SolidWorks.ToleranceAnalysisMinMax
 {

@@ -2,13 +2,12 @@ using System;
 using System.Collections;
 using System.Runtime.InteropServices;
 
-using MidaVex.GdtAnalysis;
-using MidaVex.GdtAnalysisSupport;
-using MidaVex.Geometry;
+using PrizMetrik.GdtAnalysis;
+using PrizMetrik.GdtAnalysisSupport;
+using PrizMetrik.Geometry;
 
 namespace SolidWorks.ToleranceAnalysisMinMax
 {
-	[GuidAttribute("7E0587D3-2307-4065-825B-D6FA7C7A5268")]
 	public partial class TaComputation 
 	{
 		#region Internal Variables
@@ -126,15 +125,15 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 								{
 									for (int ipd = 0; ipd < priDat.Count; ipd++)
 									{
-										primaryHPts.Add(this.SetHighPoints(priDat[ipd].Datum.Feature, null, null));
+										primaryHPts.Add(SetHighPoints(priDat[ipd].Datum.Feature, null, null));
 									}
 									for (int isd = 0; isd < secDat.Count; isd++)
 									{
-										secondaryHPts.Add(this.SetHighPoints(secDat[isd].Datum.Feature, null, null));
+										secondaryHPts.Add(SetHighPoints(secDat[isd].Datum.Feature, null, null));
 									}
 									for (int itd = 0; itd < terDat.Count; itd++)
 									{
-										tertiaryHPts.Add(this.SetHighPoints(terDat[itd].Datum.Feature, null, null));
+										tertiaryHPts.Add(SetHighPoints(terDat[itd].Datum.Feature, null, null));
 									}
 								}
 							}
@@ -176,21 +175,21 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 							{
 								if ((bool)primaryHPts[ip] == true)
 								{
-									this.ClearCompPts(priDat[ip].Datum.Feature);
+									ClearCompPts(priDat[ip].Datum.Feature);
 								}
 							}
 							for (int iss = 0; iss < secondaryHPts.Count; iss++)
 							{
 								if ((bool)secondaryHPts[iss] == true)
 								{
-									this.ClearCompPts(secDat[iss].Datum.Feature);
+									ClearCompPts(secDat[iss].Datum.Feature);
 								}
 							}
 							for (int it = 0; it < tertiaryHPts.Count; it++)
 							{
 								if ((bool)tertiaryHPts[it] == true)
 								{
-									this.ClearCompPts(terDat[it].Datum.Feature);
+									ClearCompPts(terDat[it].Datum.Feature);
 								}
 							}
 

@@ -1,9 +1,8 @@
 #region Using Directives
 using System;
-using MidaVex.Geometry;
-using MidaVex.GdtAnalysis;
-using MidaVex.GdtAnalysisSupport;
-using MidaVex.GenerativeToleranceSchemes;
+using PrizMetrik.Geometry;
+using PrizMetrik.GdtAnalysis;
+using PrizMetrik.GdtAnalysisSupport;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 #endregion Using Directives
@@ -126,7 +125,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 
                 if (status == TaToleranceAnalysisStatus.Successful)
                 {
-                    status = SinglePartVerification(assembly) ? status : TaToleranceAnalysisStatus.SinglePartVerificationFailed;
+                    status = SinglePartVerification(assembly) ? status : TaToleranceAnalysisStatus.InvalidTolerances;
                 }
             }
             else

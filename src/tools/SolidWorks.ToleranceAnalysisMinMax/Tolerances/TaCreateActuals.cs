@@ -1,8 +1,7 @@
 using System;
-using MidaVex.GdtAnalysis;
-using MidaVex.GdtAnalysisSupport;
-using MidaVex.GdtGeometricConstruction;
-using MidaVex.Geometry;
+using PrizMetrik.GdtAnalysis;
+using PrizMetrik.GdtAnalysisSupport;
+using PrizMetrik.Geometry;
 
 namespace SolidWorks.ToleranceAnalysisMinMax
 {

@@ -1,7 +1,7 @@
 using System;
-using MidaVex.Geometry;
-using MidaVex.GdtAnalysis;
-using MidaVex.GdtAnalysisSupport;
+using PrizMetrik.Geometry;
+using PrizMetrik.GdtAnalysis;
+using PrizMetrik.GdtAnalysisSupport;
 
 namespace SolidWorks.ToleranceAnalysisMinMax
 {

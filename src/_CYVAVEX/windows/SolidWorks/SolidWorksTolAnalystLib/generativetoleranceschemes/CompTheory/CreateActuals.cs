@@ -6,12 +6,10 @@ using System.Collections;
 using System.Runtime.InteropServices;
 namespace SolidWorks.ToleranceAnalysisMinMax
 {
-    [Guid("58E9F721-F22E-40DE-8AD0-87E423738834")]
-    public class TaCreateActuals
+    public partial class TaCreateActuals
     {
         #region Common
 
-        internal static bool SW2010Enhancements;
 
         internal static void CopyNominalToActual(GdtFeature feat)
         {
@@ -113,7 +111,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
             }
         }
 
-        internal static GeoTransform ComputeTransform(GdtFeature feature, GeoUnitVector dirVect, bool evalConstructs, GeoPoint axispt)
+        internal static GeoTransform ComputeTransform(GdtFeature feature, GeoUnitVector dirVect, bool evalConstructs, GeoPoint axispt = null)
         {
 	        GeoTransform trans = new GeoTransform();
 	        // set up a dummy target

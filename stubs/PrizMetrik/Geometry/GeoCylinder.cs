@@ -1,0 +1,75 @@
+// Stand-in for the outside PrizMetrik geometry library, written from the callers in src/.
+using System;
+
+namespace PrizMetrik.Geometry
+{
+    /// <summary>
+    /// A cylinder: a point on its axis (X, Y, Z), the unit axis (I, J, K) and radius R. Valid
+    /// when it has an axis and a radius that is not negative.
+    /// </summary>
+    public class GeoCylinder
+    {
+        private double _x;
+        private double _y;
+        private double _z;
+        private double _i;
+        private double _j;
+        private double _k;
+        private double _r;
+        private bool _hasAxis;
+
+        public GeoCylinder()
+        {
+        }
+
+        public double X { get { return _x; } }
+
+        public double Y { get { return _y; } }
+
+        public double Z { get { return _z; } }
+
+        public double I { get { return _i; } }
+
+        public double J { get { return _j; } }
+
+        public double K { get { return _k; } }
+
+        public double R { get { return _r; } }
+
+        public bool IsValid { get { return _hasAxis && _r >= 0.0; } }
+
+        public void XYZIJKR(double x, double y, double z, double i, double j, double k, double r)
+        {
+            _x = x;
+            _y = y;
+            _z = z;
+            _hasAxis = Geo.Normalize(ref i, ref j, ref k);
+            _i = i;
+            _j = j;
+            _k = k;
+            _r = r;
+        }
+
+        public GeoCylinder Clone()
+        {
+            GeoCylinder c = new GeoCylinder();
+            c.XYZIJKR(_x, _y, _z, _i, _j, _k, _r);
+            return c;
+        }
+
+        public GeoCylinder Transform(GeoTransform transform)
+        {
+            double x;
+            double y;
+            double z;
+            double i;
+            double j;
+            double k;
+            transform.ApplyPoint(_x, _y, _z, out x, out y, out z);
+            transform.ApplyDirection(_i, _j, _k, out i, out j, out k);
+            GeoCylinder c = new GeoCylinder();
+            c.XYZIJKR(x, y, z, i, j, k, _r);
+            return c;
+        }
+    }
+}
