@@ -65,7 +65,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 				this._xmlFiles = xmlFiles;
 
 				SetDirectory(directory);
-				PrivateCreateTrace();
+				Invariant(PrivateCreateTrace);
 			}
 		}
 
@@ -98,7 +98,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 				this._xmlFiles = xmlFiles;
 				
 				SetDirectory(directory);
-				PrivateCreateTraceWithResults();
+				Invariant(PrivateCreateTraceWithResults);
 			}
 		}
 
@@ -121,10 +121,25 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 
 		#region private methods
 
+		/// <summary>Runs a write or read of a trace file with numbers in the invariant culture.</summary>
+		internal static void Invariant(Action action)
+		{
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+			try
+			{
+				action();
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+		}
+
 		private void PrivateCreateTraceWithResults()
 		{
 			// write the trace file
-			string filepath = _dir + "\\" + _fileName;	
+			string filepath = System.IO.Path.Combine(_dir, _fileName);	
 			_sw = new System.IO.StreamWriter(filepath, false);
 
 			_sw.WriteLine("TaToleranceAnalysis TraceFileWithResults: " + System.DateTime.Now.ToString());
@@ -166,7 +181,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 		private void PrivateCreateTrace()
 		{
 			// write the trace file
-			string filepath = _dir + "\\" + _fileName;
+			string filepath = System.IO.Path.Combine(_dir, _fileName);
 			_sw = new System.IO.StreamWriter(filepath, false);
 
 			_sw.WriteLine("TaToleranceAnalysis TraceFile: " + System.DateTime.Now.ToString());
@@ -729,7 +744,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 				}
 
 				// create output file
-				filepath = _dir + "\\" + filename + ".xml";
+				filepath = System.IO.Path.Combine(_dir, filename + ".xml");
 				part.Part.WriteXml(filepath);
 				_count++;
 				return;
@@ -793,7 +808,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 		private void AddHeader()
 		{
 			// write the trace file
-			string filepath = _dir + "\\" + _fileName;	
+			string filepath = System.IO.Path.Combine(_dir, _fileName);	
 			_sw = new System.IO.StreamWriter(filepath, false);
 			
 			_sw.WriteLine("TaToleranceAnalysis Trace File: " + System.DateTime.Now.ToString());

@@ -26,7 +26,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 			this._traceFile = traceFile;
 			this._xmlPartDir = xmlPartDirectory;
 
-			ReadTrace();
+			TaTrace.Invariant(ReadTrace);
 			return;
 		}
 

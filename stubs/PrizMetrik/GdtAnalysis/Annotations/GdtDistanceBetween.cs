@@ -25,8 +25,7 @@ namespace PrizMetrik.GdtAnalysis
             ToFeature = 2,
             EndPoint2 = ToFeature,
             MaximumSide = ToFeature,
-            /// <summary>The size of the feature (e.g. a fastener hole).</summary>
-            Size = 3
+            Size = None
         }
 
         public enum GdtDistanceBetweenDirection
@@ -74,15 +73,28 @@ namespace PrizMetrik.GdtAnalysis
 
         public GdtDistanceFeatureOfSizeUsage FeatureFosUsage { get; set; }
 
-        /// <summary>The direction vector as given (not valid when none is).</summary>
+        /// <summary>
+        /// The direction vector: as given, else worked out from the nominal geometry (the origin plane's
+        /// normal, the square from the origin axis, or the line from the origin point) pointing to the
+        /// feature; not valid when neither is there.
+        /// </summary>
         public GeoUnitVector GetDirectionVector()
         {
-            return direction.Clone();
+            return Resolve(direction, originFeature, Feature, Dimension == GdtDistanceDimension.GdtAxial);
         }
 
         public void SetDirectionVector(GeoUnitVector vector)
         {
             direction = vector == null ? new GeoUnitVector() : vector.Clone();
+        }
+
+        /// <summary>Reverses the given direction vector (when one is given).</summary>
+        internal void ReverseDirection()
+        {
+            if (direction.IsValid)
+            {
+                direction = new GeoUnitVector(-direction.I, -direction.J, -direction.K);
+            }
         }
 
         /// <summary>
@@ -171,6 +183,26 @@ namespace PrizMetrik.GdtAnalysis
             return Dimension == GdtDistanceDimension.GdtAxial ? V.Norm(V.Sub(feature.O, origin.O)) : null;
         }
 
+        internal static GeoUnitVector Resolve(GeoUnitVector given, GdtFeature origin, GdtFeature feature, bool axial)
+        {
+            FeatureGeometry o;
+            FeatureGeometry f;
+            if (given.IsValid || !V.Geometry(origin, false, out o) || !V.Geometry(feature, false, out f))
+            {
+                return given.Clone();
+            }
+            double[] w = V.Sub(f.O, o.O);
+            double[] d = axial ? null : o.IsPlane && o.HasDirection ? V.Norm(o.D)
+                : o.IsLine && o.HasDirection ? V.Norm(V.Perp(w, V.Norm(o.D)))
+                : f.IsPlane && f.HasDirection ? V.Norm(f.D) : null;
+            d = d ?? V.Norm(w);
+            if (d == null)
+            {
+                return new GeoUnitVector();
+            }
+            return V.Unit(V.Dot(d, w) < 0.0 ? V.Mul(d, -1.0) : d);
+        }
+
         internal static GdtObjectCollection Controlling(GdtFeature a, GdtFeature b)
         {
             GdtObjectCollection result = new GdtObjectCollection();
@@ -242,9 +274,10 @@ namespace PrizMetrik.GdtAnalysis
         /// <summary>The width of the lower tier's tolerance zone.</summary>
         public double ToleranceLowerTier { get; set; }
 
+        /// <summary>The direction vector: as given, else worked out as for a distance between from the origin feature to the feature.</summary>
         public GeoUnitVector GetDirectionVector()
         {
-            return direction.Clone();
+            return GdtDistanceBetween.Resolve(direction, originFeature, Feature, false);
         }
 
         public void SetDirectionVector(GeoUnitVector vector)
@@ -365,9 +398,16 @@ namespace PrizMetrik.GdtAnalysis
         /// <summary>The actual angle found by the last Evaluate.</summary>
         public double MeasuredDeviation { get; private set; }
 
+        /// <summary>The direction vector: as given, else the normal of the plane of the two nominal directions (not valid when they are parallel).</summary>
         public GeoUnitVector GetDirectionVector()
         {
-            return direction.Clone();
+            FeatureGeometry o;
+            FeatureGeometry f;
+            if (direction.IsValid || !V.Geometry(originFeature, false, out o) || !V.Geometry(Feature, false, out f) || !o.HasDirection || !f.HasDirection)
+            {
+                return direction.Clone();
+            }
+            return V.Unit(V.Cross(o.D, f.D));
         }
 
         public void SetDirectionVector(GeoUnitVector vector)

@@ -70,11 +70,7 @@ namespace PrizMetrik.GdtAnalysis
                 if (a is GdtDistanceBetween)
                 {
                     GdtDistanceBetween d = (GdtDistanceBetween)a;
-                    GeoUnitVector v = d.GetDirectionVector();
-                    if (v.IsValid)
-                    {
-                        d.SetDirectionVector(new GeoUnitVector(-v.I, -v.J, -v.K));
-                    }
+                    d.ReverseDirection();
                     d.Feature = d.OriginFeature;
                     d.OriginFeature = f;
                 }
@@ -244,7 +240,7 @@ namespace PrizMetrik.GdtAnalysis
             }
             foreach (GdtAnnotation a in applied)
             {
-                double[] u = hintX == null && has ? Along(a, g) : null;
+                double[] u = hintX == null ? Along(a) : null;
                 hintX = hintX ?? (u == null || z == null || V.Length(V.Perp(u, z)) < 0.1 ? null : u);
             }
             z = z ?? hintZ ?? V.Of(0, 0, 1);
@@ -262,7 +258,7 @@ namespace PrizMetrik.GdtAnalysis
                 }
                 if (a is GdtDistanceBetween || a is GdtCompositeDistanceBetween)
                 {
-                    double[] u = has ? Along(a, g) : null;
+                    double[] u = Along(a);
                     if (u == null)
                     {
                         Locate(v, kind, a);
@@ -274,7 +270,15 @@ namespace PrizMetrik.GdtAnalysis
                 }
                 else if (a is GdtTangency)
                 {
-                    Locate(v, kind, a);
+                    GeoUnitVector u = GdtDistanceBetween.Resolve(new GeoUnitVector(), ((GdtTangency)a).OriginFeature, f, false);
+                    if (u.IsValid)
+                    {
+                        LocateAlong(v, kind, a, V.Of(u), x, y, z);
+                    }
+                    else
+                    {
+                        Locate(v, kind, a);
+                    }
                 }
                 else if (a is GdtAngleBetween || a is GdtOrientation)
                 {
@@ -324,31 +328,12 @@ namespace PrizMetrik.GdtAnalysis
             return v;
         }
 
-        /// <summary>The nominal direction a distance (or tangency) is measured along at this feature, or null.</summary>
-        private static double[] Along(GdtAnnotation a, FeatureGeometry f)
+        /// <summary>The nominal direction a distance is measured along, or null.</summary>
+        private static double[] Along(GdtAnnotation a)
         {
-            GdtFeature originFeature = a is GdtDistanceBetween ? ((GdtDistanceBetween)a).OriginFeature
-                : a is GdtCompositeDistanceBetween ? ((GdtCompositeDistanceBetween)a).OriginFeature : null;
-            GeoUnitVector given = a is GdtDistanceBetween ? ((GdtDistanceBetween)a).GetDirectionVector()
+            GeoUnitVector u = a is GdtDistanceBetween ? ((GdtDistanceBetween)a).GetDirectionVector()
                 : a is GdtCompositeDistanceBetween ? ((GdtCompositeDistanceBetween)a).GetDirectionVector() : null;
-            if (given != null && given.IsValid)
-            {
-                return V.Of(given);
-            }
-            FeatureGeometry o;
-            if (!V.Geometry(originFeature, false, out o))
-            {
-                return null;
-            }
-            if (o.IsPlane && o.HasDirection)
-            {
-                return V.Norm(o.D);
-            }
-            if (o.IsLine && o.HasDirection)
-            {
-                return V.Norm(V.Perp(V.Sub(f.O, o.O), V.Norm(o.D)));
-            }
-            return f.IsPlane && f.HasDirection ? V.Norm(f.D) : V.Norm(V.Sub(f.O, o.O));
+            return u != null && u.IsValid ? V.Of(u) : null;
         }
 
         private static void Locate(GdtVerifiedFeature v, char kind, GdtAnnotation a)

@@ -474,8 +474,9 @@ namespace PrizMetrik.GdtAnalysis
             Frame f = new Frame();
             f.O = seed != null ? seed.O : geometry[0].O;
             f.Free = new List<double[]> { V.Of(1, 0, 0), V.Of(0, 1, 0), V.Of(0, 0, 1) };
-            foreach (FeatureGeometry g in geometry)
+            for (int i = 0; i < geometry.Count; i++)
             {
+                FeatureGeometry g = geometry[i];
                 double[] dir = (g.IsPlane || g.IsLine) && g.HasDirection ? V.Norm(g.D) : null;
                 if (dir != null && g.IsPlane)
                 {
@@ -493,20 +494,25 @@ namespace PrizMetrik.GdtAnalysis
                     f.Constrain(V.Of(0, 1, 0), g.O);
                     f.Constrain(V.Of(0, 0, 1), g.O);
                 }
-                if (!f.ZFixed)
+                // The nominal frame decides which datum feature sets z and x, and how; the actual one follows it.
+                double[] offset = V.Sub(g.O, f.O);
+                if (!f.ZFixed && (seed == null || seed.ZFrom == i))
                 {
-                    f.Z = dir ?? V.Norm(V.Sub(g.O, f.O));
+                    bool byOffset = seed != null ? seed.ZByOffset : dir == null;
+                    f.Z = byOffset ? V.Norm(offset) : dir;
                     f.ZFixed = f.Z != null;
+                    f.ZFrom = f.ZFixed ? i : -1;
+                    f.ZByOffset = byOffset;
                 }
-                else if (!f.XFixed)
+                else if (f.ZFixed && !f.XFixed && (seed == null || seed.XFrom == i))
                 {
                     double[] u = dir == null ? null : V.Perp(dir, f.Z);
-                    if ((u == null || V.Length(u) < 0.1) && !g.IsPlane)
-                    {
-                        u = V.Perp(V.Sub(g.O, f.O), f.Z);
-                    }
-                    f.X = u == null || V.Length(u) < V.Eps ? null : V.Norm(u);
+                    bool byOffset = seed != null ? seed.XByOffset : (u == null || V.Length(u) < 0.1) && !g.IsPlane;
+                    u = byOffset ? V.Perp(offset, f.Z) : u;
+                    f.X = u == null || V.Length(u) < (byOffset ? 1e-6 : 0.1) ? null : V.Norm(u);
                     f.XFixed = f.X != null;
+                    f.XFrom = f.XFixed ? i : -1;
+                    f.XByOffset = byOffset;
                 }
             }
             if (!f.ZFixed)
@@ -530,6 +536,12 @@ namespace PrizMetrik.GdtAnalysis
             public double[] Z;
             public bool XFixed;
             public bool ZFixed;
+
+            /// <summary>Which datum feature set z and x (-1: none), and whether by its offset from the origin rather than its direction.</summary>
+            public int ZFrom = -1;
+            public int XFrom = -1;
+            public bool ZByOffset;
+            public bool XByOffset;
 
             /// <summary>An orthonormal basis of the translations no datum fixes yet.</summary>
             public List<double[]> Free;
