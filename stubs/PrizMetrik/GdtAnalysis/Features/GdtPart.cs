@@ -201,7 +201,7 @@ namespace PrizMetrik.GdtAnalysis
                 ans.AppendChild(e);
             }
             XmlWriterSettings settings = new XmlWriterSettings { Indent = true };
-            using (XmlWriter w = XmlWriter.Create(LocalPath(path), settings))
+            using (XmlWriter w = XmlWriter.Create(path, settings))
             {
                 doc.Save(w);
             }
@@ -211,7 +211,7 @@ namespace PrizMetrik.GdtAnalysis
         public void ReadXml(string path)
         {
             XmlDocument doc = new XmlDocument();
-            doc.Load(LocalPath(path));
+            doc.Load(path);
             XmlElement root = doc.DocumentElement;
             Features.Clear();
             Annotations.Clear();
@@ -246,12 +246,6 @@ namespace PrizMetrik.GdtAnalysis
             {
                 PartTolerance = (GdtAnnotation)annotations[int.Parse(root.GetAttribute("PartTolerance"))];
             }
-        }
-
-        /// <summary>The callers build paths with Windows separators ('\\'): read them as separators here too.</summary>
-        private static string LocalPath(string path)
-        {
-            return Path.DirectorySeparatorChar == '/' ? path.Replace('\\', '/') : path;
         }
 
         private static GdtObject Create(string typeName)
