@@ -41,14 +41,14 @@ namespace ToleranceAnalysisMinMax.Tests
         [Fact]
         public void IncompleteChainIsTheUntolerancedPartWithItsOriginalFeatures()
         {
-            Assert.Equal(0, _analysis.IncompleteToleranceChains(Blocks.Height(_first, _second)).Count);
+            Assert.Empty(_analysis.IncompleteToleranceChains(Blocks.Height(_first, _second)));
 
             TaPart loose = Blocks.Block("Loose", 10, false);
             Blocks.StackOn(loose, _first);
             _analysis.Assembly = Blocks.Assembly(_first, loose);
             TaPartToleranceChainsCollection chains = _analysis.IncompleteToleranceChains(Blocks.Height(_first, loose));
 
-            Assert.Equal(1, chains.Count);
+            Assert.Single(chains);
             Assert.Same(loose, chains[0].Part);
             Assert.Same(loose.Part.Features["Bottom"], chains[0].FromChains[0][0]);
             Assert.Same(loose.Part.Features["Top"], chains[0].ToChains[0][0]);

@@ -20,8 +20,11 @@ namespace ToleranceAnalysisMinMax.Tests
             return Path.Combine(dir, "example", "data", name);
         }
 
-        /// <summary>A block from z0 to z0 + 10: Bottom is datum A; Top is located to it by 10 +/- 0.1 when toleranced.</summary>
-        public static TaPart Block(string name, double z0, bool toleranced = true)
+        /// <summary>
+        /// A block from z0 to z0 + 10: Bottom is datum A and Top is located to it by 10 +/- 0.1 when toleranced;
+        /// the other way round when the datum is on top.
+        /// </summary>
+        public static TaPart Block(string name, double z0, bool toleranced = true, bool datumOnTop = false)
         {
             GdtPart part = new GdtPart();
             part.Name = name;
@@ -29,14 +32,14 @@ namespace ToleranceAnalysisMinMax.Tests
             GdtPlane top = Plane(part, "Top", z0 + 10, 1);
             GdtDatum a = new GdtDatum();
             a.Name = "A";
-            a.Feature = bottom;
+            a.Feature = datumOnTop ? top : bottom;
             part.Annotations.Add(a);
             if (toleranced)
             {
                 GdtDistanceBetween height = new GdtDistanceBetween();
                 height.Name = "Height";
-                height.Feature = top;
-                height.OriginFeature = bottom;
+                height.Feature = datumOnTop ? bottom : top;
+                height.OriginFeature = datumOnTop ? top : bottom;
                 height.Nominal = 10;
                 height.PlusTolerance = 0.1;
                 height.MinusTolerance = 0.1;

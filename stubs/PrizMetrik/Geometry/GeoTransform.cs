@@ -8,10 +8,12 @@
 //   the location) and TaTrace writes it. The 12-argument constructor takes R1C1, R1C2, R1C3,
 //   R2C1, ..., R3C3, X, Y, Z in that order.
 // - Vectors and unit vectors take the rotation only.
-// - a.Multiply(b) and a.Transform(b) are the same composition: first a, then b
-//   (matrix a * b with row vectors). So n.Invert().Multiply(a) maps a feature from the nominal
-//   frame n to the actual frame a, cumulative.Transform(step) appends step, and
-//   pa.Transform(pa1) (nominal datum frame, actual datum frame) is the frame pa moved by pa1.
+// - a.Multiply(b) is the composition: first a, then b (matrix a * b with row vectors); so
+//   cumulative.Multiply(step) appends step.
+// - a.Transform(b) is the motion that carries the frame a onto the frame b: a.Invert().Multiply(b).
+//   So nominalFrame.Transform(actualFrame) moves a feature from its nominal onto its actual place
+//   (as n.Invert().Multiply(a) does), and of two such motions, s.Transform(t) undoes s, then does t
+//   (a part mated by its features s onto features t).
 // - t.Invert() returns the inverse and leaves t alone; Multiply and Transform return new
 //   transforms too. t.Transform(origin, xDir, yDir) sets t in place to the frame with that
 //   origin, x along xDir, y along the part of yDir square to xDir, z = x cross y.
@@ -109,10 +111,10 @@ namespace PrizMetrik.Geometry
             return result;
         }
 
-        /// <summary>This transform (frame) moved by other: the same as Multiply.</summary>
+        /// <summary>The motion that carries this frame onto the frame other: first this inverted, then other.</summary>
         public GeoTransform Transform(GeoTransform other)
         {
-            return Multiply(other);
+            return Invert().Multiply(other);
         }
 
         /// <summary>The inverse (a general 3x3 inverse, so it holds for any non-singular matrix).</summary>

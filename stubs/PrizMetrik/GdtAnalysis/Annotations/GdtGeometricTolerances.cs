@@ -468,7 +468,7 @@ namespace PrizMetrik.GdtAnalysis
             {
                 return V.Vector(V.Norm(g.D));
             }
-            GeoTransform frame = tolerance.NominalFrame();
+            GeoTransform frame = tolerance.VerifyNominalDatums();
             double[] x = frame == null ? V.Of(1, 0, 0) : V.Of(frame.R1C1, frame.R1C2, frame.R1C3);
             return V.Vector(g.HasDirection ? V.AnyPerp(V.Norm(g.D), x) : x);
         }

@@ -230,7 +230,7 @@ namespace PrizMetrik.GdtAnalysis
             foreach (GdtAnnotation a in applied)
             {
                 GdtWithDatums w = a as GdtWithDatums;
-                GeoTransform frame = w == null ? null : w.NominalFrame();
+                GeoTransform frame = w == null ? null : w.VerifyNominalDatums();
                 if (frame != null)
                 {
                     hintX = V.Of(frame.R1C1, frame.R1C2, frame.R1C3);

@@ -27,9 +27,9 @@ namespace PrizMetrik.GdtAnalysis
     /// degrees of freedom that frame fixes and how far the toleranced feature may move in its zone.
     /// </summary>
     /// <remarks>
-    /// Transforms follow GeoTransform (row vectors, a.Transform(b) = first a, then b).
-    /// VerifyNominalDatums returns the inverse of the nominal frame (world to datum coordinates) and
-    /// VerifyActualDatums the actual frame (datum coordinates to world), so that
+    /// Transforms follow GeoTransform (row vectors; a.Transform(b) = a.Invert().Multiply(b)).
+    /// VerifyNominalDatums returns the nominal frame and VerifyActualDatums the actual frame (datum
+    /// coordinates to world: origin, x, y and z axes of the frame in the world), so that
     /// VerifyNominalDatums().Transform(VerifyActualDatums()) is the motion that carries the part from its
     /// nominal onto its actual datums (the identity while the datum features are at nominal).
     /// The frame: a plane sets z to its normal and the origin onto itself; an axis sets z to its
@@ -101,11 +101,11 @@ namespace PrizMetrik.GdtAnalysis
             return copy;
         }
 
-        /// <summary>The inverse of the nominal datum reference frame, or null when it has no datum feature.</summary>
+        /// <summary>The nominal datum reference frame, or null when it has no datum feature.</summary>
         public GeoTransform VerifyNominalDatums()
         {
             Frame n = BuildFrame(false, null);
-            return n == null ? null : n.Transform.Invert();
+            return n == null ? null : n.Transform;
         }
 
         /// <summary>The actual datum reference frame, or null when it has no datum feature.</summary>
@@ -298,13 +298,6 @@ namespace PrizMetrik.GdtAnalysis
             GeoTransform n = VerifyNominalDatums();
             GeoTransform a = VerifyActualDatums();
             return n == null || a == null ? null : n.Transform(a);
-        }
-
-        /// <summary>The nominal datum reference frame (datum coordinates to world), or null.</summary>
-        internal GeoTransform NominalFrame()
-        {
-            Frame n = BuildFrame(false, null);
-            return n == null ? null : n.Transform;
         }
 
         private GdtAppliedDatumCollection Swap(GdtAppliedDatumCollection old, GdtAppliedDatumCollection now)
