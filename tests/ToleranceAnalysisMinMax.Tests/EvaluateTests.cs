@@ -21,6 +21,26 @@ namespace ToleranceAnalysisMinMax.Tests
         }
 
         [Fact]
+        public void StackGivesTheSameLimitsWithThe2010Enhancements()
+        {
+            string dir = Blocks.Data("stack");
+            TaTraceReader reader = new TaTraceReader(dir, Path.Combine(dir, "stack.trc"));
+            reader.ToleranceAnlysis.EnableSW2010Enhancements = true;
+            TaToleranceAnalysisResult result;
+            try
+            {
+                result = reader.ToleranceAnlysis.Evaluate(reader.Measurement);
+            }
+            finally
+            {
+                reader.ToleranceAnlysis.EnableSW2010Enhancements = false;
+            }
+
+            Assert.Equal(19.8, result.MinimumValue, 9);
+            Assert.Equal(20.2, result.MaximumValue, 9);
+        }
+
+        [Fact]
         public void BlockLocatedFromItsTopMovesByItsMatedBottom()
         {
             TaPart first = Blocks.Block("Block1", 0);

@@ -173,22 +173,6 @@ namespace PrizMetrik.GdtAnalysis
     {
         internal GdtPart Owner { get; set; }
 
-        /// <summary>The first annotation of that name, or null.</summary>
-        public GdtAnnotation this[string name]
-        {
-            get
-            {
-                foreach (GdtAnnotation a in List)
-                {
-                    if (a != null && a.Name == name)
-                    {
-                        return a;
-                    }
-                }
-                return null;
-            }
-        }
-
         protected override void OnInsertComplete(int index, object value)
         {
             GdtPart.Adopt(Owner, value as GdtObject);

@@ -100,28 +100,34 @@ namespace PrizMetrik.GdtAnalysis
         /// <summary>
         /// Measures the actual distance. From all: one result, at the feature's origin. From less or more
         /// material: the least and the most over the feature's measured points (false when it has none).
+        /// Each result is signed by side, not by any vector: positive on the side of the origin the
+        /// feature nominally lies on, negative past the origin (the caller orients it along its own
+        /// direction, and takes two results of opposite sign as a feature crossing the origin).
         /// </summary>
         public bool Evaluate()
         {
             results = new GdtDistanceBetweenResultCollection();
             FeatureGeometry o;
             FeatureGeometry f;
+            FeatureGeometry on;
             FeatureGeometry fn;
-            if (!V.Geometry(originFeature, true, out o) || !V.Geometry(Feature, true, out f) || !V.Geometry(Feature, false, out fn))
+            if (!V.Geometry(originFeature, true, out o) || !V.Geometry(Feature, true, out f)
+                || !V.Geometry(originFeature, false, out on) || !V.Geometry(Feature, false, out fn))
             {
                 return false;
             }
             double[] dir = Along(o, f);
+            double side = V.Distance(on, fn.O, fn, Along(on, fn), NormalTo) < 0.0 ? -1.0 : 1.0;
             if (ComputeAnswerBy == GdtDistanceComputeAnswerBy.GdtComputeFromAll)
             {
-                results.Add(new GdtDistanceBetweenResult(V.Distance(o, f.O, f, dir, NormalTo), V.Point(fn.O), V.Point(f.O)));
+                results.Add(new GdtDistanceBetweenResult(side * V.Distance(o, f.O, f, dir, NormalTo), V.Point(fn.O), V.Point(f.O)));
                 return true;
             }
             GdtDistanceBetweenResult least = null;
             GdtDistanceBetweenResult most = null;
             foreach (CompPt c in Feature.GetCompPts())
             {
-                GdtDistanceBetweenResult r = new GdtDistanceBetweenResult(V.Distance(o, V.Of(c.GetActPoint()), f, dir, NormalTo), c.GetNomPoint(), c.GetActPoint());
+                GdtDistanceBetweenResult r = new GdtDistanceBetweenResult(side * V.Distance(o, V.Of(c.GetActPoint()), f, dir, NormalTo), c.GetNomPoint(), c.GetActPoint());
                 least = least == null || r.MeasuredResult < least.MeasuredResult ? r : least;
                 most = most == null || r.MeasuredResult > most.MeasuredResult ? r : most;
             }
@@ -227,6 +233,7 @@ namespace PrizMetrik.GdtAnalysis
             ActualPoint = actualPoint;
         }
 
+        /// <summary>The distance, positive on the side of the origin the feature nominally lies on.</summary>
         public double MeasuredResult { get; private set; }
 
         public GeoPoint NominalPoint { get; private set; }

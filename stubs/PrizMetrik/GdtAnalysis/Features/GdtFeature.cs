@@ -38,8 +38,6 @@ namespace PrizMetrik.GdtAnalysis
             None = 0,
             /// <summary>The feature's axis: angles to it are measured in projection.</summary>
             Projection = 1,
-            /// <summary>The normal of the feature's plane.</summary>
-            PlaneNormal = 2,
             GDT_ABCT_Vertex = Projection,
         }
 
@@ -125,7 +123,7 @@ namespace PrizMetrik.GdtAnalysis
             }
             d = Vec.Unit(d);
             direction?.IJK(d[0], d[1], d[2]);
-            return type == GdtDistanceBetweenOriginType.GdtOriginLine ? GdtAngleBetweenOriginType.Projection : GdtAngleBetweenOriginType.PlaneNormal;
+            return type == GdtDistanceBetweenOriginType.GdtOriginLine ? GdtAngleBetweenOriginType.Projection : GdtAngleBetweenOriginType.None;
         }
 
         /// <summary>Derives the geometry of a feature built from others again; a plain feature has nothing to derive.</summary>

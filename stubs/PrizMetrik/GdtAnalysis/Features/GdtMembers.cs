@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
 using System.Xml;
-using PrizMetrik.GdtAnalysisSupport;
 using PrizMetrik.Geometry;
 
 namespace PrizMetrik.GdtAnalysis

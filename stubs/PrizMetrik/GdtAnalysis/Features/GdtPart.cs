@@ -1,7 +1,6 @@
 // Stand-in for the outside PrizMetrik library, written from its callers.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Xml;
 using PrizMetrik.GdtAnalysisSupport;
 
