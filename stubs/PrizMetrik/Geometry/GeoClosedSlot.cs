@@ -12,8 +12,7 @@ namespace PrizMetrik.Geometry
     {
         public enum GdtClosedSlotType
         {
-            Standard,
-            Rectangular
+            Standard
         }
 
         private GdtClosedSlotType _type;

@@ -12,8 +12,7 @@ namespace PrizMetrik.Geometry
     {
         public enum GdtNotchType
         {
-            Standard,
-            Rectangular
+            Standard
         }
 
         private GdtNotchType _type;

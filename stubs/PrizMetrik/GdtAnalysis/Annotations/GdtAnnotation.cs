@@ -1,7 +1,5 @@
 // Stand-in for the outside PrizMetrik library, written from its callers.
-using System;
 using System.Collections;
-using PrizMetrik.GdtAnalysisSupport;
 
 namespace PrizMetrik.GdtAnalysis
 {

@@ -1,5 +1,4 @@
 // Stand-in for the outside PrizMetrik library, written from its callers.
-using System;
 using System.Collections;
 
 namespace PrizMetrik.GdtAnalysis
@@ -63,7 +62,6 @@ namespace PrizMetrik.GdtAnalysis
         public GdtAppliedDatum this[int index]
         {
             get { return (GdtAppliedDatum)List[index]; }
-            set { List[index] = value; }
         }
 
         public int Add(GdtAppliedDatum datum)
@@ -78,11 +76,6 @@ namespace PrizMetrik.GdtAnalysis
     /// </summary>
     public class DatumZoneCollection : CollectionBase
     {
-        public GdtAppliedDatum this[int index]
-        {
-            get { return (GdtAppliedDatum)List[index]; }
-        }
-
         internal void Add(GdtAppliedDatum datum)
         {
             List.Add(datum);

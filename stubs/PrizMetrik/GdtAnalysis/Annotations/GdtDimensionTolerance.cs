@@ -1,6 +1,5 @@
 // Stand-in for the outside PrizMetrik library, written from its callers.
 using System;
-using PrizMetrik.Geometry;
 
 namespace PrizMetrik.GdtAnalysis
 {

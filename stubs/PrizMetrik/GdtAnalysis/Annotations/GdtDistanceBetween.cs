@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using PrizMetrik.GdtAnalysisSupport;
 using PrizMetrik.Geometry;
 
 namespace PrizMetrik.GdtAnalysis

@@ -1,6 +1,5 @@
 // Stand-in for the outside PrizMetrik library, written from its callers.
 using System;
-using PrizMetrik.GdtAnalysisSupport;
 using PrizMetrik.Geometry;
 
 namespace PrizMetrik.GdtAnalysis
@@ -443,10 +442,6 @@ namespace PrizMetrik.GdtAnalysis
             copy.sphereDirection = sphereDirection.Clone();
             return copy;
         }
-    }
-
-    public class GdtCylindrical : GdtAnnotation
-    {
     }
 
     /// <summary>What the zone-carrying tolerances share.</summary>

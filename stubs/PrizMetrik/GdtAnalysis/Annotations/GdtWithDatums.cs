@@ -1,7 +1,6 @@
 // Stand-in for the outside PrizMetrik library, written from its callers.
 using System;
 using System.Collections.Generic;
-using PrizMetrik.GdtAnalysisSupport;
 using PrizMetrik.Geometry;
 
 namespace PrizMetrik.GdtAnalysis
