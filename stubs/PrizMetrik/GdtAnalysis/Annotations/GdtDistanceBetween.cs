@@ -153,7 +153,6 @@ namespace PrizMetrik.GdtAnalysis
         public override object Clone()
         {
             GdtDistanceBetween copy = (GdtDistanceBetween)base.Clone();
-            copy.direction = direction.Clone();
             copy.results = new GdtDistanceBetweenResultCollection();
             return copy;
         }
@@ -364,13 +363,6 @@ namespace PrizMetrik.GdtAnalysis
             return GdtDistanceBetween.Controlling(originFeature, originIntraFeature);
         }
 
-        public override object Clone()
-        {
-            GdtCompositeDistanceBetween copy = (GdtCompositeDistanceBetween)base.Clone();
-            copy.direction = direction.Clone();
-            return copy;
-        }
-
         private GdtDistanceBetween Tier()
         {
             GdtDistanceBetween d = new GdtDistanceBetween();
@@ -433,13 +425,6 @@ namespace PrizMetrik.GdtAnalysis
         public override GdtObjectCollection GetControllingFeatures()
         {
             return GdtDistanceBetween.Controlling(originFeature, null);
-        }
-
-        public override object Clone()
-        {
-            GdtAngleBetween copy = (GdtAngleBetween)base.Clone();
-            copy.direction = direction.Clone();
-            return copy;
         }
 
         /// <summary>

@@ -54,13 +54,6 @@ namespace PrizMetrik.GdtAnalysis
             return Zones.Resolve(this, zoneVector);
         }
 
-        public override object Clone()
-        {
-            GdtPosition copy = (GdtPosition)base.Clone();
-            copy.zoneVector = zoneVector.Clone();
-            return copy;
-        }
-
         internal override double[] PlanarZone()
         {
             return ZoneType == GdtPositionZoneType.Cylindrical || ZoneType == GdtPositionZoneType.Symmetric ? null : V.Norm(V.Of(GetResolvedPlanarZoneVector()));
@@ -95,13 +88,6 @@ namespace PrizMetrik.GdtAnalysis
         public GeoVector GetResolvedPlanarZoneVector()
         {
             return Zones.Resolve(this, zoneVector);
-        }
-
-        public override object Clone()
-        {
-            GdtCompositePosition copy = (GdtCompositePosition)base.Clone();
-            copy.zoneVector = zoneVector.Clone();
-            return copy;
         }
 
         internal override double[] PlanarZone()
@@ -167,14 +153,6 @@ namespace PrizMetrik.GdtAnalysis
         {
             return Zones.Line(this, zoneVector, axisPoint, CrossSectionTechnique == GdtLineProfileCrossSectionTech.CrossSectionDefined, ref isAxisSpecified);
         }
-
-        public override object Clone()
-        {
-            GdtLineProfile copy = (GdtLineProfile)base.Clone();
-            copy.zoneVector = zoneVector.Clone();
-            copy.axisPoint = axisPoint == null ? null : axisPoint.Clone();
-            return copy;
-        }
     }
 
     /// <summary>Composite surface profile: an upper tier (Tolerance) and a lower tier.</summary>
@@ -225,14 +203,6 @@ namespace PrizMetrik.GdtAnalysis
         public GeoLine GetResolvedZoneVector(ref bool isAxisSpecified)
         {
             return Zones.Line(this, zoneVector, axisPoint, CrossSectionTechnique == GdtLineProfile.GdtLineProfileCrossSectionTech.CrossSectionDefined, ref isAxisSpecified);
-        }
-
-        public override object Clone()
-        {
-            GdtCompositeLineProfile copy = (GdtCompositeLineProfile)base.Clone();
-            copy.zoneVector = zoneVector.Clone();
-            copy.axisPoint = axisPoint == null ? null : axisPoint.Clone();
-            return copy;
         }
     }
 
@@ -301,13 +271,6 @@ namespace PrizMetrik.GdtAnalysis
             return true;
         }
 
-        public override object Clone()
-        {
-            GdtOrientation copy = (GdtOrientation)base.Clone();
-            copy.zoneVector = zoneVector.Clone();
-            return copy;
-        }
-
         internal override double[] PlanarZone()
         {
             return ZoneType == GdtOrientationZoneType.Cylindrical ? null : V.Norm(V.Of(GetResolvedPlanarZoneVector()));
@@ -337,13 +300,6 @@ namespace PrizMetrik.GdtAnalysis
                 return zoneDirection.Clone();
             }
             return V.Unit(g.D);
-        }
-
-        public override object Clone()
-        {
-            GdtSymmetry copy = (GdtSymmetry)base.Clone();
-            copy.zoneDirection = zoneDirection.Clone();
-            return copy;
         }
 
         internal override double[] PlanarZone()
@@ -379,13 +335,6 @@ namespace PrizMetrik.GdtAnalysis
         {
             lengthDirection = direction == null ? new GeoUnitVector() : direction.Clone();
         }
-
-        public override object Clone()
-        {
-            GdtFlatness copy = (GdtFlatness)base.Clone();
-            copy.lengthDirection = lengthDirection.Clone();
-            return copy;
-        }
     }
 
     /// <summary>Straightness of line elements in the planes square to the zone vector.</summary>
@@ -412,13 +361,6 @@ namespace PrizMetrik.GdtAnalysis
             }
             return V.Unit(g.D);
         }
-
-        public override object Clone()
-        {
-            GdtStraightness copy = (GdtStraightness)base.Clone();
-            copy.zoneVector = zoneVector.Clone();
-            return copy;
-        }
     }
 
     /// <summary>Circularity; on a sphere, of the circles square to the sphere direction vector.</summary>
@@ -434,13 +376,6 @@ namespace PrizMetrik.GdtAnalysis
         public void SetSphereDirectionVector(GeoUnitVector direction)
         {
             sphereDirection = direction == null ? new GeoUnitVector() : direction.Clone();
-        }
-
-        public override object Clone()
-        {
-            GdtCircularity copy = (GdtCircularity)base.Clone();
-            copy.sphereDirection = sphereDirection.Clone();
-            return copy;
         }
     }
 

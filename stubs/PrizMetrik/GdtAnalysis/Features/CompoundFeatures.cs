@@ -139,12 +139,6 @@ namespace PrizMetrik.GdtAnalysis
         public GdtFeature GetTopReferenceFeature() => topReference;
         internal void SetTopReferenceFeature(GdtFeature value) => topReference = Swap(topReference, value);
 
-        protected override void CopyState()
-        {
-            base.CopyState();
-            nomBottom = Copy(nomBottom);
-        }
-
         internal override List<GdtFeature> Sources()
         {
             List<GdtFeature> list = new List<GdtFeature>();
@@ -204,13 +198,6 @@ namespace PrizMetrik.GdtAnalysis
         internal void SetEndFeature1(GdtFeature value) => end1 = Swap(end1, value);
         public GdtFeature GetEndFeature2() => end2;
         internal void SetEndFeature2(GdtFeature value) => end2 = Swap(end2, value);
-
-        protected override void CopyState()
-        {
-            base.CopyState();
-            nomBottom = Copy(nomBottom);
-            nomTop = Copy(nomTop);
-        }
 
         internal override List<GdtFeature> Sources()
         {

@@ -483,13 +483,6 @@ namespace PrizMetrik.GdtAnalysis
         public void SetNomBottom(GeoPlane value) => nomBottom = Copy(value);
         public GeoPlane GetNomTop() => Copy(nomTop);
         public void SetNomTop(GeoPlane value) => nomTop = Copy(value);
-
-        protected override void CopyState()
-        {
-            base.CopyState();
-            nomBottom = Copy(nomBottom);
-            nomTop = Copy(nomTop);
-        }
     }
 
     public partial class GdtBestfitCone : GdtSimpleCone
@@ -501,13 +494,6 @@ namespace PrizMetrik.GdtAnalysis
         public void SetNomBottom(GeoPlane value) => nomBottom = Copy(value);
         public GeoPlane GetNomTop() => Copy(nomTop);
         public void SetNomTop(GeoPlane value) => nomTop = Copy(value);
-
-        protected override void CopyState()
-        {
-            base.CopyState();
-            nomBottom = Copy(nomBottom);
-            nomTop = Copy(nomTop);
-        }
     }
 
     public partial class GdtBestfitLine : GdtSimpleLine

@@ -144,13 +144,6 @@ namespace PrizMetrik.GdtAnalysis
         public void SetNomBottom(GeoPlane value) => nomBottom = Copy(value);
         public GeoPlane GetNomTop() => Copy(nomTop);
         public void SetNomTop(GeoPlane value) => nomTop = Copy(value);
-
-        protected override void CopyState()
-        {
-            base.CopyState();
-            nomBottom = Copy(nomBottom);
-            nomTop = Copy(nomTop);
-        }
     }
 
     public partial class GdtSimpleCone : GdtFeature
@@ -185,13 +178,6 @@ namespace PrizMetrik.GdtAnalysis
         public void SetNomBottom(GeoPlane value) => nomBottom = Copy(value);
         public GeoPlane GetNomTop() => Copy(nomTop);
         public void SetNomTop(GeoPlane value) => nomTop = Copy(value);
-
-        protected override void CopyState()
-        {
-            base.CopyState();
-            nomBottom = Copy(nomBottom);
-            nomTop = Copy(nomTop);
-        }
     }
 
     public partial class GdtSimpleSphere : GdtFeature
@@ -452,13 +438,6 @@ namespace PrizMetrik.GdtAnalysis
         public void SetNomBottom(GeoPlane value) => nomBottom = Copy(value);
         public GeoPlane GetNomTop() => Copy(nomTop);
         public void SetNomTop(GeoPlane value) => nomTop = Copy(value);
-
-        protected override void CopyState()
-        {
-            base.CopyState();
-            nomBottom = Copy(nomBottom);
-            nomTop = Copy(nomTop);
-        }
     }
 
     public partial class GdtSimpleNotch : GdtFeature
@@ -495,12 +474,6 @@ namespace PrizMetrik.GdtAnalysis
         /// <summary>The feature the notch's top (its open end's height) is referred to.</summary>
         public GdtFeature GetTopReferenceFeature() => topReference;
         internal void SetTopReferenceFeature(GdtFeature value) => topReference = Swap(topReference, value);
-
-        protected override void CopyState()
-        {
-            base.CopyState();
-            nomBottom = Copy(nomBottom);
-        }
 
         internal override System.Collections.Generic.List<GdtFeature> Sources()
         {
