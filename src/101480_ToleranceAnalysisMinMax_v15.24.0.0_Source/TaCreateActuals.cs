@@ -275,7 +275,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 return;
             }
             GeoWedge wedge = gdtFeature.GetActCompoundWedge().Transform(transform);
-            GeoVector vector = new GeoVector(direction.I * movedist, direction.J * movedist, direction.K * movedist);
+            GeoVector vector = new GeoVector(datumDirection.I * movedist, datumDirection.J * movedist, datumDirection.K * movedist);
             wedge.XYZIJK(wedge.X + vector.I, wedge.Y + vector.J,
                 wedge.Z + vector.K, wedge.I, wedge.J, wedge.K, wedge.DirectionI,
                 wedge.DirectionJ, wedge.DirectionK, wedge.Angle);
