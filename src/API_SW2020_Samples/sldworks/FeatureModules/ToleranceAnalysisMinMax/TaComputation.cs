@@ -755,7 +755,6 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 
                                     distToEdge = (nomCircle.R - (assyfeat.MaximumSize + assyfeat.MinimumSize) / 4);
                                     assyfeat.MovementDistance += assyfeat.MovementDistance < 0 ? -(distToEdge + nomSizeShiftedHalf) : distToEdge + nomSizeShiftedHalf;
-                                    assyfeat.MovementDistance += assyfeat.MovementDistance < 0 ? -(distToEdge + nomSizeShiftedHalf) : distToEdge + nomSizeShiftedHalf;
                                     ++assyfeat.ChainReferences;
                                     TaCreateActuals.AddContributing(assyfeat.SizeDimension, assyfeat);
                                 }
@@ -804,7 +803,6 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                                     moveDistMax = assyfeat.MovementDistance + (assyfeat.MovementDistance < 0 ? -(distToEdge + nomSizeShiftedHalf) : distToEdge + nomSizeShiftedHalf);
 
                                     distToEdge = (nomCircle.R - (assyfeat.MaximumSize + assyfeat.MinimumSize) / 4);
-                                    assyfeat.MovementDistance += assyfeat.MovementDistance < 0 ? -(distToEdge + nomSizeShiftedHalf) : distToEdge + nomSizeShiftedHalf;
                                     assyfeat.MovementDistance += assyfeat.MovementDistance < 0 ? -(distToEdge + nomSizeShiftedHalf) : distToEdge + nomSizeShiftedHalf;
                                     ++assyfeat.ChainReferences;
                                     TaCreateActuals.AddContributing(assyfeat.SizeDimension, assyfeat);
@@ -923,7 +921,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 
                                     assyfeat.MovementDistance += assyfeat.MovementDistance < 0 ? -(distToEdge + nomSizeShiftedHalf) : (distToEdge + nomSizeShiftedHalf);
                                     ++assyfeat.ChainReferences;
-                                    TaCreateActuals.AddContributing(assyfeat.SizeDimension, assyfeat);
+                                    TaCreateActuals.AddContributing(widthIsCloser ? assyfeat.SizeDimension : assyfeat.SizeDimensionLength, assyfeat);
                                 }
                                 else if (!(widthIsCloser ? assyfeat.CanChangeSize : assyfeat.CanChangeSizeLength))
                                 {
@@ -943,7 +941,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 
                                     assyfeat.MovementDistance += assyfeat.MovementDistance < 0 && type == TaComputeType.Minimum || assyfeat.MovementDistance >= 0 && type == TaComputeType.Maximum ? -(distToEdge + nomSizeShiftedHalf) : (distToEdge + nomSizeShiftedHalf);
                                     ++assyfeat.ChainReferences;
-                                    TaCreateActuals.AddContributing(assyfeat.SizeDimension, assyfeat);
+                                    TaCreateActuals.AddContributing(widthIsCloser ? assyfeat.SizeDimension : assyfeat.SizeDimensionLength, assyfeat);
                                 }
                             }
 
@@ -1008,7 +1006,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 
                                     assyfeat.MovementDistance += assyfeat.MovementDistance < 0 ? -(distToEdge + nomSizeShiftedHalf) : (distToEdge + nomSizeShiftedHalf);
                                     ++assyfeat.ChainReferences;
-                                    TaCreateActuals.AddContributing(assyfeat.SizeDimension, assyfeat);
+                                    TaCreateActuals.AddContributing(widthIsCloser ? assyfeat.SizeDimension : assyfeat.SizeDimensionLength, assyfeat);
                                 }
                                 else if (!(widthIsCloser ? assyfeat.CanChangeSize : assyfeat.CanChangeSizeLength))
                                 {
@@ -1028,7 +1026,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 
                                     assyfeat.MovementDistance += assyfeat.MovementDistance < 0 && type == TaComputeType.Minimum || assyfeat.MovementDistance >= 0 && type == TaComputeType.Maximum ? -(distToEdge + nomSizeShiftedHalf) : (distToEdge + nomSizeShiftedHalf);
                                     ++assyfeat.ChainReferences;
-                                    TaCreateActuals.AddContributing(assyfeat.SizeDimension, assyfeat);
+                                    TaCreateActuals.AddContributing(widthIsCloser ? assyfeat.SizeDimension : assyfeat.SizeDimensionLength, assyfeat);
                                 }
                             }
 
