@@ -472,8 +472,8 @@ namespace SolidWorks.ToleranceAnalysisMinMax
             {
                 if (source.FastenerDiameter <= 0.000 && target.FastenerDiameter <= 0.000)
                 {
-                    source.FastenerDiameter = targetSize;
-                    target.FastenerDiameter = targetSize;
+                    source.FastenerDiameter = sourceHole ? sourceSize : targetSize;
+                    target.FastenerDiameter = sourceHole ? sourceSize : targetSize;
                 }
                 else if (source.FastenerDiameter > 0.000)
                 {
