@@ -188,13 +188,20 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 							subAsm = _ta.Assembly.AssemblyParts[i] as TaSubAssembly;
 							i=_ta.Assembly.AssemblyParts.Count+1;
 						}
+						// it may be nested in a sub assembly
+						else if( _ta.Assembly.AssemblyParts[i] is TaSubAssembly )
+						{
+							subAsm = GetSubAsmFromSubAsm(name, _ta.Assembly.AssemblyParts[i] as TaSubAssembly);
+							if(subAsm!=null)
+								i=_ta.Assembly.AssemblyParts.Count+1;
+						}
 						
 					}
 					
 					bool endOfSubAssemblyFound = false;
 					// keep reading until find the an end of subassembly
-					while ( ((strLine=_sr.ReadLine())!=null)
-							&& !endOfSubAssemblyFound)
+					while ( !endOfSubAssemblyFound
+							&& ((strLine=_sr.ReadLine())!=null))
 					{
 						
 						if(strLine.StartsWith("    TaPart"))
@@ -656,6 +663,20 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 
 			return foundPart;
 
+		}
+
+		private TaSubAssembly GetSubAsmFromSubAsm(string name, TaSubAssembly subasm)
+		{
+			TaSubAssembly found = null;
+
+			for(int i=0; (found==null) && i<subasm.SubParts.Count; i++)
+			{
+				TaSubAssembly tsa = subasm.SubParts[i] as TaSubAssembly;
+				if(tsa!=null)
+					found = (tsa.Name == name) ? tsa : GetSubAsmFromSubAsm(name, tsa);
+			}
+
+			return found;
 		}
 
 		private GdtDistanceBetween.GdtDistanceFeatureOfSizeUsage GetFosUsage(string fosUsage)
