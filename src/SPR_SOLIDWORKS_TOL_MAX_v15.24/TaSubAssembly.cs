@@ -41,8 +41,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
         {
           if (isFirst)
           { 
-            if (AssemblyMethod == null)
-              res = true;
+            res = AssemblyMethod == null;
           }
           else
           {
@@ -65,6 +64,8 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                   res = false;
               }
             }
+            else
+              res = false;
           }
         }
       }
@@ -89,7 +90,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
       {
         for (int i = 0; i < _subparts.Count; i++)
           _subparts[i].InvalidAssemblyComponents(i == 0, invalids);
-        if (IsValid(isFirst))
+        if (!IsValid(isFirst))
         {
           if (isFirst)
           { 
