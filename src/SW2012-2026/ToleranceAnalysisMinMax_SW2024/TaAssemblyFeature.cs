@@ -514,6 +514,8 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 
             myTaAssemblyFeature._maximumSize = this._maximumSize;
 
+            myTaAssemblyFeature._nominalSize = this._nominalSize;
+
             myTaAssemblyFeature._sizeDimension = this._sizeDimension;
 
             myTaAssemblyFeature._canChange = this._canChange;
@@ -523,6 +525,8 @@ namespace SolidWorks.ToleranceAnalysisMinMax
             myTaAssemblyFeature._minimumSizeLength = this._minimumSizeLength;
 
             myTaAssemblyFeature._maximumSizeLength = this._maximumSizeLength;
+
+            myTaAssemblyFeature._nominalSizeLength = this._nominalSizeLength;
 
             myTaAssemblyFeature._sizeDimensionLength = this._sizeDimensionLength;
 
@@ -692,7 +696,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
         public void CopyTo(TaAssemblyFeatureCollection myCollection, int index)
         {
 
-            Array array = System.Array.CreateInstance(typeof(TaAssemblyFeature), Count + index);
+            Array array = System.Array.CreateInstance(typeof(TaAssemblyFeature), Math.Max(Count + index, myCollection.Count));
 
             for (int i = 0; i < myCollection.Count; i++)
             {
