@@ -108,8 +108,6 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                             newChain.Add(to[a]);
                             RequiredCompoundSubs(newChain, to, a);
                         }
-                        newChain.Add(to[a]);
-                        RequiredCompoundSubs(newChain, to, a);
                     }
                 }
                 if (((from[fromMatchIndex] is GdtPattern)) && ((to[toMatchIndex]).Equals(from[fromMatchIndex])))
