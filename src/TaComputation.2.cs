@@ -164,14 +164,14 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 {
                     GdtSimpleClosedSlot fromCpp = to as GdtSimpleClosedSlot;
                     GeoClosedSlot cpp = fromCpp.GetActClosedSlot();
-                    cpp.XYZIJK( cpp.Type, cpp.X, cpp.Y, cpp.Z, cpp.I, cpp.J, cpp.K, cpp.LongitudeI, cpp.LongitudeJ, cpp.LongitudeK, tafrom.EvaluatedSizeLength, tafrom.EvaluatedSize);
+                    cpp.XYZIJK( cpp.Type, cpp.X, cpp.Y, cpp.Z, cpp.I, cpp.J, cpp.K, cpp.LongitudeI, cpp.LongitudeJ, cpp.LongitudeK, (tafrom.EvaluatedSizeLength != 0) ? tafrom.EvaluatedSizeLength : cpp.Length, tafrom.EvaluatedSize);
                     fromCpp.SetActClosedSlot(cpp);
                 }
                 else if ((tafrom.Feature is GdtSimpleEllipse) && (to is GdtSimpleEllipse))
                 {
                     GdtSimpleEllipse fromOval = to as GdtSimpleEllipse;
                     GeoEllipse oval = fromOval.GetActEllipse();
-                    oval.XYZIJK(oval.X, oval.Y, oval.Z, oval.I, oval.J, oval.K, oval.LongitudeI, oval.LongitudeJ, oval.LongitudeK, tafrom.EvaluatedSizeLength, tafrom.EvaluatedSize);
+                    oval.XYZIJK(oval.X, oval.Y, oval.Z, oval.I, oval.J, oval.K, oval.LongitudeI, oval.LongitudeJ, oval.LongitudeK, (tafrom.EvaluatedSizeLength != 0) ? tafrom.EvaluatedSizeLength : oval.Length, tafrom.EvaluatedSize);
                     fromOval.SetActEllipse(oval);
                 }
                 else if ((tafrom.Feature is GdtSimpleSphere) && (to is GdtSimpleSphere))
