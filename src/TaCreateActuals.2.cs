@@ -189,12 +189,14 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                                 double v3Dimension = normVec.Dot(v3) * dimension2;
                                 double v2Dimension = normVec.Dot(v2) * dimension1;
 
-                                dimension1 = System.Math.Sqrt(v3Dimension * v3Dimension + v2Dimension * v2Dimension);
+                                double projDimension = System.Math.Sqrt(v3Dimension * v3Dimension + v2Dimension * v2Dimension);
 
-                                double tolVal = dimension1 * System.Math.Tan((angleBetween.GetUpperLimit() - angleBetween.GetLowerLimit()) / 2.0);
+                                double tolVal = projDimension * System.Math.Tan((angleBetween.GetUpperLimit() - angleBetween.GetLowerLimit()) / 2.0);
 
                                 if (tolVal < ortTolVal)
                                 {
+                                    isProjected = false;
+                                    projectedValue = 0.0;
                                     ortTolVal = tolVal;
                                     ortTol = angleBetween;
                                 }
@@ -205,6 +207,8 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 
                                 if (tolVal < ortTolVal)
                                 {
+                                    isProjected = false;
+                                    projectedValue = 0.0;
                                     ortTolVal = tolVal;
                                     ortTol = angleBetween;
                                 }
@@ -221,6 +225,8 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 
                             if (tolVal < ortTolVal)
                             {
+                                isProjected = false;
+                                projectedValue = 0.0;
                                 ortTolVal = tolVal;
                                 ortTol = distanceBetween;
                             }
@@ -233,6 +239,8 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         double tolVal = profile.Tolerance;
                         if (tolVal < ortTolVal)
                         {
+                            isProjected = false;
+                            projectedValue = 0.0;
                             ortTolVal = tolVal;
                             ortTol = profile;
                         }
