@@ -263,6 +263,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 if ( obj is GdtIntersectCircle
                     || obj is GdtIntersectLine
                     || obj is GdtIntersectPoint
+                    || obj is GdtIntersectPlane
                     || obj is GdtBestfitPlane )
                 {
                     GdtPersistancePairCollection features = new GdtPersistancePairCollection();
