@@ -375,7 +375,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 						diaOrRadAnnotations.Add(part.Annotations[clone.Annotations.IndexOf(thick)]);
 						deleteAnnotations.Add(location);
 						diaOrRadAnnotations.Add(part.Annotations[clone.Annotations.IndexOf(thick)]);
-						deleteAnnotations.Add(rad);
+						deleteAnnotations.Add(datum);
 						diaOrRadAnnotations.Add(part.Annotations[clone.Annotations.IndexOf(thick)]);
 					}
 					else if (anno.Feature != null &&
@@ -811,7 +811,10 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 			if (measurementOriginal.SpecifiedOrientationFeatures != null)
 			{
 				expected += measurementOriginal.SpecifiedOrientationFeatures.Count;
-				measurementClone.SpecifiedOrientationFeatures.Clear();
+				if (ReferenceEquals(assemblyOriginal, _assemblyObjects))
+				{
+					measurementClone.SpecifiedOrientationFeatures.Clear();
+				}
 			}
 			for (int index=0; count < expected && index < assemblyOriginal.Count; index++)
 			{
