@@ -23,7 +23,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 }
                 else
                 {
-                    nominal = distb.ComputeNominal();
+                    nominal = patDisb.ComputeNominal();
                 }
                 patDisb.Feature = null;
                 patDisb.OriginFeature = null;
