@@ -167,8 +167,11 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                             GeoLine axis = new GeoLine();
                             axis.XYZIJK(origin.X, origin.Y, origin.Z, refaxis.I, refaxis.J, refaxis.K);
                             origin = GeoPoint.Intersect(axis, spln_nom_plane);
-                            nomline = new GeoLine();
-                            nomline.XYZIJK(origin.X, origin.Y, origin.Z, orte3.I, orte3.J, orte3.K);
+                            if (origin != null)
+                            {
+                                nomline = new GeoLine();
+                                nomline.XYZIJK(origin.X, origin.Y, origin.Z, orte3.I, orte3.J, orte3.K);
+                            }
                         }
                         else if (orte3.IsValid && gtype == GdtFeature.GdtDistanceBetweenOriginType.PLANE)
                         {
