@@ -174,7 +174,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 coplanarControlsGroup);
 					if(dDistLim < dDistMoved || dDistMoved == 0.0 || bestFirstMove)
 					{
-              bestFirstMove = true;
+              bestFirstMove = false;
 						  dDistMoved = dDistLim;
 						  nominalShiftMin = minimum;
 						  worstCasePosition = groupWorstCasePosition;
@@ -217,7 +217,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 coplanarControlsGroup);
 					if(dDistLim < dDistMoved || dDistMoved == 0.0 || bestFirstMove)
 					{
-              bestFirstMove = true;
+              bestFirstMove = false;
               dDistMoved = dDistLim;
 						  nominalShiftMin = minimum;
 						  worstCasePosition = groupWorstCasePosition;
@@ -236,10 +236,10 @@ namespace SolidWorks.ToleranceAnalysisMinMax
         double newDist = 0.0; 
         if(loopCount > 1)
         {
-          width = sizeWidthOK ? 
-            feat.GetActClosedSlot().Width/2.0 : width;
-          length = sizeLengthOK ? 
-            feat.GetActClosedSlot().Length/2.0 : length;
+          width = currentWidthOK ? 
+            feat.GetActClosedSlot().Width/2.0 : finalToleranceShift;
+          length = currentLengthOK ? 
+            feat.GetActClosedSlot().Length/2.0 : finalLengthShift;
           GeoClosedSlot slot = geoSlot.Transform(worstCasePosition);
           double dirNormalDotMDir = (new GeoUnitVector(
             slot.I, slot.J, slot.K)).Dot(new GeoUnitVector(geoSlot.I, 
