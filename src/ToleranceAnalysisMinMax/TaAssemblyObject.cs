@@ -22,7 +22,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
     public void CopyTo(TaContributorCollection myCollection, int index)
     {
       Array myArray;
-      myArray = System.Array.CreateInstance(typeof(TaContributor), Count + index);
+      myArray = System.Array.CreateInstance(typeof(TaContributor), Math.Max(Count + index, myCollection.Count));
       for (int i = 0; i < myCollection.Count; i++)
       {
         myArray.SetValue(myCollection[i], (int)i);
