@@ -152,7 +152,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         PointShift(type, theVFeat, theVFeat.XControls[i], theVFeat.ZControls[j], null, 0,
                                    checkContainmentX, checkContainmentY, direction, ref thisdist, ref thisnom,
                                    ref thisShiftFrame, thisShiftVector, ref thisrollup, feature, ref thisIndependent,
-                                   ref thisStateChange, bestdatums);
+                                   ref thisStateChange, thisdatums);
 
                         // Keep the lowest value if there is one (maximum process) or largest (minimum process).
                         if ((thisdist < movedist || movedist == 0) || best)
@@ -195,7 +195,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         PointShift(type, theVFeat, theVFeat.YControls[i], theVFeat.ZControls[j], null, 0,
                                    checkContainmentX, checkContainmentY, direction, ref thisdist, ref thisnom,
                                    ref thisShiftFrame, thisShiftVector, ref thisrollup, feature, ref thisIndependent,
-                                   ref thisStateChange, bestdatums);
+                                   ref thisStateChange, thisdatums);
 
                         // Keep the lowest value if there is one (maximum process) or largest (minimum process).
                         if ((thisdist < movedist || movedist == 0) || best)
@@ -212,6 +212,8 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                                 bestdatX = theVFeat.YControls[i];
                                 bestdatY = theVFeat.ZControls[j];
                                 bestdatZ = null;
+
+                                bestdatums = thisdatums;
                             }
                     }
                 }
@@ -268,7 +270,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                     PointShift(type, theVFeat, theVFeat.YControls[i], null, null, 0,
                                checkContainmentX, checkContainmentY, direction,
                                ref thisdist, ref thisnom, ref thisShiftFrame, thisShiftVector,
-                               ref thisrollup, feature, ref thisIndependent, ref thisStateChange, bestdatums);
+                               ref thisrollup, feature, ref thisIndependent, ref thisStateChange, thisdatums);
 
                     if ((thisdist < movedist || movedist == 0) || best) {
                         best = true;
@@ -304,7 +306,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                     PointShift(type, theVFeat, theVFeat.ZControls[i], null, null, 0,
                                 checkContainmentX, checkContainmentY, direction,
                                 ref thisdist, ref thisnom, ref thisShiftFrame, thisShiftVector,
-                                ref thisrollup, feature, ref thisIndependent, ref thisStateChange, bestdatums);
+                                ref thisrollup, feature, ref thisIndependent, ref thisStateChange, thisdatums);
 
                     if ((thisdist < movedist || movedist == 0) || best)
                     {
