@@ -43,9 +43,9 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                     {
                         GdtRadius cgr = gr.Clone() as GdtRadius;
                         cgr.Feature = assyFeature.Feature;
-                        assyFeature.MaximumSize = cgr.GetUpperLimit();
-                        assyFeature.MinimumSize = cgr.GetLowerLimit();
-                        assyFeature.NominalSize = cgr.ComputeNominal();
+                        assyFeature.MaximumSize = cgr.GetUpperLimit() * 2d;
+                        assyFeature.MinimumSize = cgr.GetLowerLimit() * 2d;
+                        assyFeature.NominalSize = cgr.ComputeNominal() * 2d;
                         cgr.Feature = null;
                         GdtPart.ReleaseGdtObject(cgr);
                     }
@@ -308,11 +308,11 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         GdtRadius radius = feature.SizeControls[i] as GdtRadius;
                         if ((isInner && mcm == GdtMCM.MMC) || (!isInner && mcm == GdtMCM.LMC))
                         {
-                            bonus = (radius.GetUpperLimit() - nominal) * 2d;
+                            bonus = radius.GetUpperLimit() * 2d - nominal;
                         }
                         else
                         {
-                            bonus = (nominal - radius.GetLowerLimit()) * 2d;
+                            bonus = nominal - radius.GetLowerLimit() * 2d;
                         }
                     }
                     else if ((feature.SizeControls[i] is GdtWidth) && !length)
