@@ -125,9 +125,9 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 					int temp = indTo;
 					indTo = indFrom;
 					indFrom = temp;
-					measure.SetFromFeature(measurement.FromPart, measurement.ToFeature,
+					measure.SetFromFeature(measurement.ToPart, measurement.ToFeature,
 						measurement.ToPoint, measurement.ToPointVector);
-					measure.SetToFeature(measurement.ToPart, measurement.FromFeature,
+					measure.SetToFeature(measurement.FromPart, measurement.FromFeature,
 						measurement.FromPoint, measurement.FromPointVector);
 					measure.Direction.IJK(measure.Direction.I * - 1,
 						measure.Direction.J * -1, measure.Direction.K * -1);
