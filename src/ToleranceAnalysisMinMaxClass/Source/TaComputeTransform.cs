@@ -349,14 +349,12 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                     {
                         GdtFeature newBot = CloneFeature(bottomFeature, trf);
                         newHole.SetBottomFeature(newBot);
-                        _createdFeats.Add(newBot);
                     }
 
                     foreach (GdtAppliedFeature fea in subFeats)
                     {
                         GdtAppliedFeature actFea = new GdtAppliedFeature(CloneFeature(fea.Feature, trf), fea.ActualNominal);
                         newSubFeats.Add(actFea);
-                        _createdFeats.Add(actFea.Feature);
                     }
                     newHole.SetSubFeatures(newSubFeats);
                 }
@@ -501,6 +499,8 @@ namespace SolidWorks.ToleranceAnalysisMinMax
             {
                 nomCenter = nomCenter.InverseTransform(pf.Part.Transform);
                 nomVector = nomVector.InverseTransform(pf.Part.Transform);
+                actCenter = actCenter.InverseTransform(pf.Part.Transform);
+                actVector = actVector.InverseTransform(pf.Part.Transform);
             }
 
             if (outFeat is GdtSimpleNotch)
@@ -1576,7 +1576,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 GeoUnitVector nomRotNormal =
                     nWeSym.Cross(new GeoUnitVector(nWe.DirectionI, nWe.DirectionJ, nWe.DirectionK));
                 GeoUnitVector actRotNormal =
-                    nWeSym.Cross(new GeoUnitVector(aWe.DirectionI, aWe.DirectionJ, aWe.DirectionK));
+                    aWeSym.Cross(new GeoUnitVector(aWe.DirectionI, aWe.DirectionJ, aWe.DirectionK));
 
                 GeoUnitVector nomSym1 = nWeSym.RotateAbout(nomRotNormal, nWe.Angle / 2.0);
                 GeoUnitVector nomSym2 = nWeSym.RotateAbout(nomRotNormal, -nWe.Angle / 2.0);
@@ -2595,7 +2595,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         outLine.SetNomNormal(normalGuia);
 
                         GeoPoint actPoint2 = GeoPoint.Project(nomPoint2, upCenterLineB);
-                        normalGuia = new GeoUnitVector(nomPoint2, nomCenter);
+                        normalGuia = new GeoUnitVector(actPoint2, nomCenter);
 
                         nLine.XYZIJK(actPoint2.X + normalGuia.I * actClosedS.Width / 2.0,
                             actPoint2.Y + normalGuia.J * actClosedS.Width / 2.0,
