@@ -687,9 +687,9 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 												}
 												if (objResultCollection[k].AssemblyFeatures[g].ChainReferences <= 0)
 												{
-													objResultCollection[k].AssemblyFeatures[l].NominalShift = 0;
-													objResultCollection[k].AssemblyFeatures[l].MovementDistance = 0;
-													objResultCollection[k].AssemblyFeatures[l].ChainReferences = 0;
+													objResultCollection[k].AssemblyFeatures[g].NominalShift = 0;
+													objResultCollection[k].AssemblyFeatures[g].MovementDistance = 0;
+													objResultCollection[k].AssemblyFeatures[g].ChainReferences = 0;
 												}
 											}
 										}
@@ -728,9 +728,9 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 													}
 													if (objResultCollection[k].AssemblyFeatures[g].ChainReferences <= 0)
 													{
-														objResultCollection[k].AssemblyFeatures[l].NominalShift = 0;
-														objResultCollection[k].AssemblyFeatures[l].MovementDistance = 0;
-														objResultCollection[k].AssemblyFeatures[l].ChainReferences = 0;
+														objResultCollection[k].AssemblyFeatures[g].NominalShift = 0;
+														objResultCollection[k].AssemblyFeatures[g].MovementDistance = 0;
+														objResultCollection[k].AssemblyFeatures[g].ChainReferences = 0;
 													}
 												}
 											}
