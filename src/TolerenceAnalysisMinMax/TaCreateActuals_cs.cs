@@ -334,7 +334,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                             double outer = 0, inner = 0;
                             double negF = 0;
                             double dot = dsVec.Dot(useDir);
-                            double hlf = (posTol.Tolerance + bonus) / 2.0 * (useDir.Dot(dsVec) > 0 ? 1 : -1);
+                            double hlf = (posTol.Tolerance + bonus) / 2.0;
                             double zero = 0;
                             DistanceBetween(P1, ref negF, ref outer, ref inner, theFeat.Feature);
                             double hlf1 = distBetweenVec.Dot(useDir) >= 0 ? outer - negF : negF - inner;
@@ -438,6 +438,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         double mid = 0;
                         GeoUnitVector distBetweenVec = DistanceBetweenDirectionVector(P1);
                         GeoUnitVector useDir = direction;
+                        DistanceBetween(P1, ref mid, ref outer, ref inner, theFeat.Feature);
                         double hlf1 = distBetweenVec.Dot(useDir) >= 0 ? outer - mid : mid - inner;
                         double usedMid = (outer + inner) / 2.0 - mid;
                         if (hlf < hlf1)
@@ -667,8 +668,8 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                                 firstBonus = ComputeMcmBonus(theFeat, firstTol.ModifierLowerTier, nominal, canMCM, isInner, false, ref canChangeSize, ref radius);
                                 if (firstBonus != 0.0 && feature.SizeDimension != null)
                                     additionalControls.Add(feature.SizeDimension);
-                                howmuch = firstTol.ToleranceLowerTier + firstBonus;
-                                if (compPosTol.ToleranceLowerTier + bonus < firstTol.ToleranceLowerTier + firstBonus) howmuch = compPosTol.ToleranceLowerTier + bonus;
+                                howmuch = (firstTol.ToleranceLowerTier + firstBonus) / 2;
+                                if (compPosTol.ToleranceLowerTier + bonus < firstTol.ToleranceLowerTier + firstBonus) howmuch = (compPosTol.ToleranceLowerTier + bonus) / 2;
                                 useDir = direction;
                                 if (useDir.IsValid) movement.IJK(useDir.I * howmuch + hit.Movement.I, useDir.J * howmuch + hit.Movement.J, useDir.K * howmuch + hit.Movement.K);
                                 return;
@@ -817,7 +818,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                             double outer = 0, inner = 0;
                             double midval = 0;
                             double dot = dsVec.Dot(useDir);
-                            double hlf = (compPosTol.Tolerance + bonus) / 2.0 * (useDir.Dot(dsVec) > 0 ? 1 : -1);
+                            double hlf = (compPosTol.Tolerance + bonus) / 2.0;
                             double zero = 0;
                             DistanceBetween(fromDist, ref midval, ref outer, ref inner, theFeat.Feature);
                             double hlf1 = distBetweenVec.Dot(useDir) >= 0 ? outer - midval : midval - inner;
@@ -862,7 +863,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                                     bonus = ComputeMcmBonus(theFeat, compPosTol.ModifierLowerTier, nominal, canMCM, isInner, false, ref canChangeSize, ref radius);
                                     if (bonus != 0.0 && feature.SizeDimension != null)
                                         additionalControls.Add(feature.SizeDimension);
-                                    hlf = (compPosTol.ToleranceLowerTier + bonus) / 2.0 * (useDir.Dot(dsVec) > 0 ? 1 : -1);
+                                    hlf = (compPosTol.ToleranceLowerTier + bonus) / 2.0;
                                     zero = 0;
                                     hlf1 = distBetweenVec.Dot(useDir) >= 0 ? outer - midval : midval - inner;
                                     usedMid = (outer + inner) / 2.0 - midval;
@@ -905,7 +906,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                             {
                                 useDir = dsVec;
                                 if (useDir.IsValid)
-                                    if (isPositive)
+                                    if (!isPositive)
                                         useDir.IJK(useDir.I * -1, useDir.J * -1, useDir.K * -1);
                                 movement.IJK(useDir.I * hlf, useDir.J * hlf, useDir.K * hlf);
                                 nomshift = midval;
@@ -980,6 +981,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         double mid = 0;
                         GeoUnitVector distBetweenVec = DistanceBetweenDirectionVector(fromDist);
                         GeoUnitVector useDir = direction;
+                        DistanceBetween(fromDist, ref mid, ref outer, ref inner, theFeat.Feature);
                         double hlf1 = distBetweenVec.Dot(useDir) >= 0 ? outer - mid : mid - inner;
                         double usedMid = (outer + inner) / 2.0 - mid;
                         if (hlf < hlf1)
@@ -1005,6 +1007,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                                         if (bonus != 0.0 && feature.SizeDimension != null)
                                             additionalControls.Add(feature.SizeDimension);
                                         howmuch = (compPosTol.ToleranceLowerTier + bonus) / 2;
+                                        movement.IJK(useDir.I * howmuch, useDir.J * howmuch, useDir.K * howmuch);
                                         return;
                                     }
                                 }
@@ -1148,6 +1151,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         double outer = 0, inner = 0;
                         double mid = 0;
                         GeoUnitVector useDir = direction;
+                        DistanceBetween(P2, ref mid, ref outer, ref inner, theFeat.Feature);
                         double hlf1 = P2Direction.Dot(useDir) >= 0 ? outer - mid : mid - inner;
                         double usedMid = (outer + inner) / 2.0 - mid;
                         if (hlf1 < hlf)
@@ -1303,6 +1307,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         double outer = 0, inner = 0;
                         double mid = 0;
                         GeoUnitVector useDir = direction;
+                        DistanceBetween(P2, ref mid, ref outer, ref inner, theFeat.Feature);
                         double hlf1 = P2Direction.Dot(useDir) >= 0 ? outer - mid : mid - inner;
                         double usedMid = (outer + inner) / 2.0 - mid;
                         if (hlf1 < hlf)
@@ -1374,7 +1379,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                             double usedMid2 = (outer + inner) / 2.0 - mid;
                             isInverse = DistanceBetweenDirectionVector(thirdDist).Dot(thirdDir) < 0;
                             usedMid2 *= isInverse == (type == TaComputeType.Minimum) ? 1 : -1;
-                            trf = trf.Multiply(ComputeTransform(thirdDist.OriginFeature, secondDir, true, distBetweenOrigin));
+                            trf = trf.Multiply(ComputeTransform(thirdDist.OriginFeature, thirdDir, true, distBetweenOrigin));
                             GeoUnitVector normalToZone1 = P2Direction.Cross(secondDir);
                             GeoUnitVector normalToZone2 = P2Direction.Cross(thirdDir);
                             hlf *= useDir.Dot(P2Direction) > 0 ? 1 : -1;
