@@ -414,6 +414,10 @@ namespace SolidWorks.ToleranceAnalysisMinMax
             AddRequired(requiredParts, assembly, toPart, fromPart);
             if (!requiredParts.Contains(fromPart) || FromSubordinateIn(requiredParts, assembly, fromPart))
             {
+                if (requiredParts.Contains(fromPart))
+                {
+                    requiredParts.Remove(requiredParts.IndexOf(fromPart));
+                }
                 AddRequired(requiredParts, assembly, fromPart, null);
             }
 
@@ -460,7 +464,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
         /// <param name="fromPart">The from part to measure.</param>
         private void AddRequired(TaAssemblyObjectCollection currentlist, TaAssembly assembly, TaAssemblyObject toAdd, TaAssemblyObject fromPart)
         {
-            if (!currentlist.Contains(toAdd) || fromPart == null)
+            if (!currentlist.Contains(toAdd))
             {
                 if (!currentlist.Contains(toAdd))
                 {
