@@ -128,7 +128,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                             ConcreteGeometry.GeoLine hLineNom = hLine.GetNomLine();
                             ConcreteGeometry.GeoPlane hPlaneTest = new ConcreteGeometry.GeoPlane();
                             hPt2 = new ConcreteGeometry.GeoPoint(glTest.X, glTest.Y, glTest.Z);
-                            ConcreteGeometry.GeoPoint hPt = line.GetNomOrigin();
+                            ConcreteGeometry.GeoPoint hPt = hLine.GetNomOrigin();
                             hPlaneTest.XYZIJK(hPt.X, hPt.Y, hPt.Z, hLineNom.I, hLineNom.J, hLineNom.K);
                             hPt = ConcreteGeometry.GeoPoint.Intersect(glTest, hPlaneTest);
                             hPlaneTest.XYZIJK(hPt.X + glTest.I * hLine.NomLength / 2, hPt.Y + glTest.J * hLine.NomLength / 2, hPt.Z + glTest.K * hLine.NomLength / 2,
@@ -316,11 +316,11 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                                     ConcreteGeometry.GeoPlane plnControl = pl2.GetActPlane();
                                     if (uvNom.IsValid)
                                     {
-                                        uvCylAxis = uvNom.Cross(uvCylAxis).Cross(uvNom);
-                                        if (uvCylAxis.IsValid)
+                                        ConcreteGeometry.GeoUnitVector uvPredAxis = uvNom.Cross(uvCylAxis).Cross(uvNom);
+                                        if (uvPredAxis.IsValid)
                                         {
                                             ConcreteGeometry.GeoLine glPred = new ConcreteGeometry.GeoLine();
-                                            glPred.XYZIJK(hPoint.X, hPoint.Y, hPoint.Z, uvCylAxis.I, uvCylAxis.J, uvCylAxis.K);
+                                            glPred.XYZIJK(hPoint.X, hPoint.Y, hPoint.Z, uvPredAxis.I, uvPredAxis.J, uvPredAxis.K);
                                             hPoint = ConcreteGeometry.GeoPoint.Intersect(glPred, plnControl);
 
                                             if (hPoint == null)
@@ -378,11 +378,11 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                                     ConcreteGeometry.GeoPlane plnControl = pl1.GetActPlane();
                                     if (uvNom.IsValid)
                                     {
-                                        uvCylAxis = uvNom.Cross(uvCylAxis).Cross(uvNom);
-                                        if (uvCylAxis.IsValid)
+                                        ConcreteGeometry.GeoUnitVector uvPredAxis = uvNom.Cross(uvCylAxis).Cross(uvNom);
+                                        if (uvPredAxis.IsValid)
                                         {
                                             ConcreteGeometry.GeoLine glPred = new ConcreteGeometry.GeoLine();
-                                            glPred.XYZIJK(hPoint.X, hPoint.Y, hPoint.Z, uvCylAxis.I, uvCylAxis.J, uvCylAxis.K);
+                                            glPred.XYZIJK(hPoint.X, hPoint.Y, hPoint.Z, uvPredAxis.I, uvPredAxis.J, uvPredAxis.K);
                                             hPoint = ConcreteGeometry.GeoPoint.Intersect(glPred, plnControl);
 
                                             if (hPoint == null)
