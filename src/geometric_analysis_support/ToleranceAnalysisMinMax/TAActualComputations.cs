@@ -78,7 +78,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 						{
 							return;
 						}
-						if(theVFeat.Feature.Equals(theAWGTOL.GetPlaneFeature1())||theFeat.Equals(theAWGTOL.GetPlaneFeature2()))
+						if(theVFeat.Feature.Equals(theAWGTOL.GetPlaneFeature1())||theVFeat.Feature.Equals(theAWGTOL.GetPlaneFeature2()))
 						{
 							isLength = false;
 							nom = nomNotch.Width;
@@ -99,13 +99,13 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 						{
 							return;
 						}
-						if(theVFeat.Feature.Equals(theAWGTOL.GetPlaneFeature1())||theFeat.Equals(theAWGTOL.GetPlaneFeature2()))
+						if(theVFeat.Feature.Equals(theAWGTOL.GetPlaneFeature1())||theVFeat.Feature.Equals(theAWGTOL.GetPlaneFeature2()))
 						{
 							isLength = false;
 							nom = nomSlot.Width;
 							SetActualDatumToMCMBonus(part, compoundVFeat, (GdtSimpleClosedSlot)(theFeat as GdtCompoundClosedSlot3D), true, theAWGTOL.IsInner, compoundTaFeature);
 						}
-						else if (theVFeat.Feature.Equals(theAWGTOL.GetEndFeature1()) || theFeat.Equals(theAWGTOL.GetEndFeature2()))
+						else if (theVFeat.Feature.Equals(theAWGTOL.GetEndFeature1()) || theVFeat.Feature.Equals(theAWGTOL.GetEndFeature2()))
 						{
 							isLength = true;
 							nom = nomSlot.Length;
@@ -299,8 +299,8 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 								if (compoundTaFeature.SizeDimensionLength != null)
 								{
 									AddContributing(compoundTaFeature.SizeDimensionLength, compoundTaFeature);
-									AddContributing(compoundTaFeature.SizeDimension, FindFeature(_assyFeatureCollection, (theFeat as GdtCompoundClosedSlot3D).GetEndFeature1() as GdtFeature));
-									AddContributing(compoundTaFeature.SizeDimension, FindFeature(_assyFeatureCollection, (theFeat as GdtCompoundClosedSlot3D).GetEndFeature2() as GdtFeature));
+									AddContributing(compoundTaFeature.SizeDimensionLength, FindFeature(_assyFeatureCollection, (theFeat as GdtCompoundClosedSlot3D).GetEndFeature1() as GdtFeature));
+									AddContributing(compoundTaFeature.SizeDimensionLength, FindFeature(_assyFeatureCollection, (theFeat as GdtCompoundClosedSlot3D).GetEndFeature2() as GdtFeature));
 								}
 							}
 							else
