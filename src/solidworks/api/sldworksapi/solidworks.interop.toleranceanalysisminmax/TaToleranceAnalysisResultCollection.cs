@@ -32,7 +32,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 
         public void CopyTo(TaToleranceAnalysisResultCollection myCollection, int index)
         {
-            Array myArray = Array.CreateInstance(typeof(TaToleranceAnalysisResult), Count + index);
+            Array myArray = Array.CreateInstance(typeof(TaToleranceAnalysisResult), Math.Max(Count + index, myCollection.Count));
             for (int i = 0; i < myCollection.Count; i++)
             {
                 myArray.SetValue(myCollection[i], i);
