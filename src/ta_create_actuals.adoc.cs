@@ -215,7 +215,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         if (bonusMCM == PrizMetrik.GdtAnalysis.GdtMCM.gdtLMcm || bonusMCM == PrizMetrik.GdtAnalysis.GdtMCM.gdtMMcm)
                         {
                             PrizMetrik.Geometry.GeoOpenSlot ns = slt.GetNomOpenSlot();
-                            PrizMetrik.Geometry.GeoOpenSlot act = slt.GetNomOpenSlot();
+                            PrizMetrik.Geometry.GeoOpenSlot act = slt.GetActOpenSlot();
 
                             double size = ns.Width;
                             double amt = ComputeMcmBonusAdjustment(feature, bonusMCM, size, canMCM, isInner, false);
@@ -333,7 +333,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         if (bonusMCM == PrizMetrik.GdtAnalysis.GdtMCM.gdtLMcm || bonusMCM == PrizMetrik.GdtAnalysis.GdtMCM.gdtMMcm)
                         {
                             PrizMetrik.Geometry.GeoOpenSlot ns = slt.GetNomCompoundWidth();
-                            PrizMetrik.Geometry.GeoOpenSlot act = slt.GetNomCompoundWidth();
+                            PrizMetrik.Geometry.GeoOpenSlot act = slt.GetActCompoundWidth();
 
                             double size = ns.Width;
                             double amt = ComputeMcmBonusAdjustment(feature, bonusMCM, size, canMCM, isInner, false);
@@ -528,7 +528,8 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 PrizMetrik.Geometry.GeoPoint pj = PrizMetrik.Geometry.GeoPoint.Project(ap2O, ap2);
                 PrizMetrik.Geometry.GeoUnitVector aImp = new PrizMetrik.Geometry.GeoUnitVector(pj, ap2O);
                 ap2O.XYZ(pj.X + aImp.I * (act.Length - act.Width) / 2.0, pj.Y + aImp.J * (act.Length - act.Width) / 2.0, pj.Z + aImp.K * (act.Length - act.Width) / 2.0);
-                nCF.XYZIJKR(ap2O.X, ap2O.Y, ap2O.Z, nCF.I, nCF.J, nCF.K, act.Width);
+                nCF.XYZIJKR(ap2O.X, ap2O.Y, ap2O.Z, nCF.I, nCF.J, nCF.K, act.Width / 2.0);
+                (ceFtr as PrizMetrik.GdtAnalysis.GdtCylinder).SetActCylinder(nCF);
             }
             else if (ceFtr is PrizMetrik.GdtAnalysis.GdtPlane)
             {
