@@ -805,11 +805,11 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                             additionalControls.Add(feature.SizeDimension);
 
                         // Bonus applied if fits.
-                        howmuch = composite2.ToleranceLowerTier + s2;
+                        howmuch = (composite2.ToleranceLowerTier + s2) / 2.0;
 
                         // Unless mcm forces to choose one...
                         if (composite.ToleranceLowerTier + s < composite2.ToleranceLowerTier + s2)
-                            howmuch = composite.ToleranceLowerTier + s;
+                            howmuch = (composite.ToleranceLowerTier + s) / 2.0;
 
                         ma = axis.Cross(direction);
                         if (ma.IsValid)
@@ -915,9 +915,9 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                             GeoUnitVector ndirection = axis.Cross(azonesurface);
                             if (ndirection.IsValid)
                             {
+                                ndirection = ndirection.Cross(axis);
                                 if (ndirection.Dot(direction) < 0.0)
                                     ndirection.IJK(ndirection.I * -1.0, ndirection.J * -1.0, ndirection.K * -1.0); // Reversed direction
-                                ndirection = ndirection.Cross(axis);
                                 movement.IJK(ndirection.I * howmuch, ndirection.J * howmuch, ndirection.K * howmuch);
                             }
 
@@ -1098,7 +1098,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                                 if (maxdir.IsValid)
                                 {
                                     maxdir = maxdir.Cross(axis);
-                                    if (sameway)
+                                    if (!sameway)
                                         maxdir.IJK(maxdir.I * -1.0, maxdir.J * -1.0, maxdir.K * -1.0);
                                 }
                                 movement.IJK(maxdir.I * mindist, maxdir.J * mindist, maxdir.K * mindist);
