@@ -19,7 +19,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
 
     public void CopyTo(TaPartToleranceChainsCollection myCollection, int index)
     {
-      Array myArray = Array.CreateInstance( typeof(TaPartToleranceChains), Count + index);
+      Array myArray = Array.CreateInstance( typeof(TaPartToleranceChains), Math.Max(Count + index, myCollection.Count));
       for (int i=0;i<myCollection.Count;i++)
         myArray.SetValue(myCollection[i],i);
       List.CopyTo(myArray,index);
