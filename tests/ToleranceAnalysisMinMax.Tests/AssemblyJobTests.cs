@@ -74,6 +74,40 @@ namespace ToleranceAnalysisMinMax.Tests
         }
 
         [Fact]
+        public void ReducedAssemblyKeepsASubAssemblyMeasuredFrom()
+        {
+            TaPart third = Blocks.Block("Block3", 20);
+            TaPart beside = Blocks.Block("Beside", 10);
+            Blocks.StackOn(third, _second);
+            Blocks.StackOn(beside, _first);
+            TaSubAssembly sub = Blocks.Sub("Sub", _second, third);
+            _analysis.Assembly = Blocks.Assembly(_first, sub, beside);
+            TaMeasurement measurement = Blocks.Height(_first, beside);
+            measurement.SetFromFeature(third, third.Part.Features["Top"], null, null);
+            TaMeasurement reduced = null;
+            TaAssembly assembly = null;
+
+            TaToleranceAnalysisStatus status = _analysis.ReducedAssembly(measurement, ref reduced, ref assembly);
+
+            Assert.Equal(TaToleranceAnalysisStatus.Successful, status);
+            Assert.Equal(3, assembly.AssemblyParts.Count);
+            Assert.Equal("Sub", assembly.AssemblyParts[1].Name);
+        }
+
+        [Fact]
+        public void FirstSubAssemblyWithAMateIsInvalidAndListed()
+        {
+            TaSubAssembly sub = Blocks.Sub("Sub", _first);
+            sub.AssemblyMethod = _second.AssemblyMethod;
+            _analysis.Assembly = Blocks.Assembly(sub, _second);
+
+            Assert.Equal(TaToleranceAnalysisStatus.InvalidAssembly, _analysis.Evaluate(Blocks.Height(_first, _second)).Status);
+            TaAssemblyObjectCollection invalids = _analysis.InvalidAssemblyComponents();
+            Assert.Single(invalids);
+            Assert.Same(sub, invalids[0]);
+        }
+
+        [Fact]
         public void CentroidFollowsTheActualPlane()
         {
             GdtPlane top = (GdtPlane)_second.Part.Features["Top"];

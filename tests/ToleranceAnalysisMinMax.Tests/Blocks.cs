@@ -73,11 +73,25 @@ namespace ToleranceAnalysisMinMax.Tests
             return measurement;
         }
 
-        public static TaAssembly Assembly(params TaPart[] parts)
+        /// <summary>A sub-assembly of parts placed as its first part was: that part's mate moves to it.</summary>
+        public static TaSubAssembly Sub(string name, params TaAssemblyObject[] parts)
+        {
+            TaSubAssembly sub = new TaSubAssembly();
+            sub.Name = name;
+            foreach (TaAssemblyObject part in parts)
+            {
+                sub.SubParts.Add(part);
+            }
+            sub.AssemblyMethod = parts[0].AssemblyMethod;
+            parts[0].AssemblyMethod = null;
+            return sub;
+        }
+
+        public static TaAssembly Assembly(params TaAssemblyObject[] parts)
         {
             TaAssembly assembly = new TaAssembly();
             assembly.Name = "Stack";
-            foreach (TaPart part in parts)
+            foreach (TaAssemblyObject part in parts)
             {
                 assembly.AssemblyParts.Add(part);
             }

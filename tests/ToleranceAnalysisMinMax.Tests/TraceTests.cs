@@ -60,6 +60,26 @@ namespace ToleranceAnalysisMinMax.Tests
         }
 
         [Fact]
+        public void TraceReadsBackNestedSubAssemblies()
+        {
+            TaPart first = Blocks.Block("Block1", 0);
+            TaPart second = Blocks.Block("Block2", 10);
+            TaPart third = Blocks.Block("Block3", 20);
+            Blocks.StackOn(second, first);
+            Blocks.StackOn(third, second);
+            TaSubAssembly sub = Blocks.Sub("Sub", second, Blocks.Sub("Inner", third));
+            new TaTrace().CreateTrace(Blocks.Assembly(first, sub), Blocks.Height(first, third), _dir, "nested.trc", true);
+
+            TaTraceReader reader = new TaTraceReader(_dir, Path.Combine(_dir, "nested.trc"));
+
+            TaAssemblyObjectCollection parts = reader.ToleranceAnlysis.Assembly.AssemblyParts;
+            Assert.Equal(2, parts.Count);
+            TaSubAssembly readSub = (TaSubAssembly)parts[1];
+            Assert.Equal("Block2", readSub.SubParts[0].Name);
+            Assert.Equal("Block3", ((TaSubAssembly)readSub.SubParts[1]).SubParts[0].Name);
+        }
+
+        [Fact]
         public void TraceWithResultsReplaysToTheSameValues()
         {
             string data = Blocks.Data("stack");
