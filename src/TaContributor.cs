@@ -25,7 +25,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
       myArray = System.Array.CreateInstance(typeof(TaContributor), Math.Max(Count + index, myCollection.Count));
       for (int i = 0; i < myCollection.Count; i++)
       {
-        myArray.SetValue(myCollection[i], (int)i);
+        myArray.SetValue(myCollection[i], i);
       }
       List.CopyTo(myArray, index);
 

@@ -43,7 +43,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         movedist = distance;
                         nominalShift = (actual + lowerLimit) / 2.0 - upperLimit;
                         bool opposite = DistanceBetweenDirectionVector(distanceBetween).Dot(alignedAxis) < 0.0;
-                        nominalShift *= (double)((opposite == (type == TaComputeType.Minimum)) ? 1 : (-1));
+                        nominalShift *= (opposite == (type == TaComputeType.Minimum)) ? 1 : (-1);
                         transform = ComputeTransform(distanceBetween.OriginFeature, nominalAxis, true, null);
                         controlling = theVFeat.ZControls[index];
                         secondary = null;
@@ -181,7 +181,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         movedist = distance;
                         nominalShift = (actual + lowerLimit) / 2.0 - upperLimit;
                         bool opposite = DistanceBetweenDirectionVector(distanceBetween).Dot(alignedAxis) < 0.0;
-                        nominalShift *= (double)((opposite == (type == TaComputeType.Minimum)) ? 1 : (-1));
+                        nominalShift *= (opposite == (type == TaComputeType.Minimum)) ? 1 : (-1);
                         transform = ComputeTransform(distanceBetween.OriginFeature, nominalAxis, true, null);
                         controlling = theVFeat.ZControls[index];
                         secondary = null;
@@ -339,7 +339,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 {
                     for (int i = 0; i < _computation.Measurement.NbOrientations; i++)
                     {
-                        double radians = (double)i * 2.0 * Math.PI / (double)_computation.Measurement.NbOrientations;
+                        double radians = i * 2.0 * Math.PI / _computation.Measurement.NbOrientations;
                         double theOrientation = 0.0;
                         ArrayList points = new ArrayList();
                         GeoUnitVector orientationVector = GetOrientationVector(radians, compoundWidth, orientationTol, ref theOrientation, points);

@@ -195,8 +195,8 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 {
                     for (int n = 0; n < _computation.Measurement.NbOrientations; n++)
                     {
-                        double orientAngle = ((double)n) * Math.PI * 2.0 /
-                            (double)_computation.Measurement.NbOrientations;
+                        double orientAngle = n * Math.PI * 2.0 /
+                            _computation.Measurement.NbOrientations;
                         double angleShift = 0.0;
                         ArrayList points = new ArrayList();
                         GeoUnitVector orientAxis = GetOrientationVector(orientAngle, gdtFeature, moved, ref angleShift, points);
@@ -531,8 +531,8 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 {
                     for (int n = 0; n < _computation.Measurement.NbOrientations; n++)
                     {
-                        double orientAngle = ((double)n) * Math.PI * 2.0 /
-                            (double)_computation.Measurement.NbOrientations;
+                        double orientAngle = n * Math.PI * 2.0 /
+                            _computation.Measurement.NbOrientations;
                         double angleShift = 0.0;
                         ArrayList points = new ArrayList();
                         GeoUnitVector orientAxis = GetOrientationVector(orientAngle, gdtFeature, moved, ref angleShift, points);
