@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using PrizMetrik.GdtAnalysis;
 using PrizMetrik.GdtAnalysisSupport;
 
-using ConcreteGeometry = PrizMetrik.Geometry;
+using PrizMetrik.Geometry;
 
 namespace SolidWorks.ToleranceAnalysisMinMax
 {
@@ -25,46 +25,46 @@ namespace SolidWorks.ToleranceAnalysisMinMax
             if (iLines.Count == 1)
             {
                 double dRad = 0;
-                ConcreteGeometry.GeoPoint ptCylAxisOnPlane = null;
-                ConcreteGeometry.GeoPoint ptCylAxis = null;
-                ConcreteGeometry.GeoPoint ptCylCenter = null;
-                ConcreteGeometry.GeoUnitVector uvCylAxis = null;
-                ConcreteGeometry.GeoCylinder cyAct = cyl.GetActCylinder();
+                GeoPoint ptCylAxisOnPlane = null;
+                GeoPoint ptCylAxis = null;
+                GeoPoint ptCylCenter = null;
+                GeoUnitVector uvCylAxis = null;
+                GeoCylinder cyAct = cyl.GetActCylinder();
 
                 // Get the center of the cylinder from the actual measurement.
                 SizeOfCylinder(cyl, false, 0, ref ptCylCenter, ref uvCylAxis, ref dRad, ref ptCylAxisOnPlane, ref ptCylAxis);
 
-                ConcreteGeometry.GeoLine glInter = iLines[0].GetActLine();
+                GeoLine glInter = iLines[0].GetActLine();
 
-                ConcreteGeometry.GeoPlane plnTest1 = new ConcreteGeometry.GeoPlane();
+                GeoPlane plnTest1 = new GeoPlane();
                 plnTest1.XYZIJK(ptCylAxisOnPlane.X, ptCylAxisOnPlane.Y, ptCylAxisOnPlane.Z, uvCylAxis.I, uvCylAxis.J, uvCylAxis.K);
 
-                ConcreteGeometry.GeoPlane plnTest2 = new ConcreteGeometry.GeoPlane();
+                GeoPlane plnTest2 = new GeoPlane();
                 plnTest2.XYZIJK(ptCylAxis.X, ptCylAxis.Y, ptCylAxis.Z, uvCylAxis.I, uvCylAxis.J, uvCylAxis.K);
 
-                ConcreteGeometry.GeoPoint ptProj = ConcreteGeometry.GeoPoint.Project(ptCylAxisOnPlane, pln.GetActPlane());
-                ConcreteGeometry.GeoUnitVector uvProj = new ConcreteGeometry.GeoUnitVector(ptCylAxisOnPlane, ptProj);
+                GeoPoint ptProj = GeoPoint.Project(ptCylAxisOnPlane, pln.GetActPlane());
+                GeoUnitVector uvProj = new GeoUnitVector(ptCylAxisOnPlane, ptProj);
 
-                ConcreteGeometry.GeoPoint ptInter1 = ConcreteGeometry.GeoPoint.Intersect(glInter, plnTest1);
-                ConcreteGeometry.GeoPoint ptInter2 = ConcreteGeometry.GeoPoint.Intersect(glInter, plnTest2);
-                ConcreteGeometry.GeoPointCollection pcPoints = new ConcreteGeometry.GeoPointCollection();
+                GeoPoint ptInter1 = GeoPoint.Intersect(glInter, plnTest1);
+                GeoPoint ptInter2 = GeoPoint.Intersect(glInter, plnTest2);
+                GeoPointCollection pcPoints = new GeoPointCollection();
                 pcPoints.Add(ptInter1);
                 pcPoints.Add(ptInter2);
 
                 glInter.XYZIJK(cyAct.X, cyAct.Y, cyAct.Z, cyAct.I, cyAct.J, cyAct.K);
 
-                ptCylAxisOnPlane = ConcreteGeometry.GeoPoint.Intersect(glInter, plnTest1);
-                ptCylAxis = ConcreteGeometry.GeoPoint.Intersect(glInter, plnTest2);
+                ptCylAxisOnPlane = GeoPoint.Intersect(glInter, plnTest1);
+                ptCylAxis = GeoPoint.Intersect(glInter, plnTest2);
 
                 double A = ptCylAxisOnPlane.Distance(ptInter1);
                 double B = Math.Sqrt(A * A - cyAct.R * cyAct.R);
                 double alpha0 = cyAct.R * B / A;
                 double beta0 = Math.Sqrt(cyAct.R * cyAct.R - alpha0 * alpha0);
 
-                ConcreteGeometry.GeoUnitVector uv1 = new ConcreteGeometry.GeoUnitVector(ptCylAxisOnPlane, ptInter1);
-                ConcreteGeometry.GeoUnitVector uv2 = uvCylAxis.Cross(uv1);
+                GeoUnitVector uv1 = new GeoUnitVector(ptCylAxisOnPlane, ptInter1);
+                GeoUnitVector uv2 = uvCylAxis.Cross(uv1);
                 if (uv2.Dot(uvProj) < 0) uv2.IJK(-uv2.I, -uv2.J, -uv2.K);
-                pcPoints.Add(new ConcreteGeometry.GeoPoint(
+                pcPoints.Add(new GeoPoint(
                     ptCylAxisOnPlane.X + beta0 * uv1.I + alpha0 * uv2.I,
                     ptCylAxisOnPlane.Y + beta0 * uv1.J + alpha0 * uv2.J,
                     ptCylAxisOnPlane.Z + beta0 * uv1.K + alpha0 * uv2.K));
@@ -73,16 +73,16 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 B = Math.Sqrt(A * A - cyAct.R * cyAct.R);
                 alpha0 = cyAct.R * B / A;
                 beta0 = Math.Sqrt(cyAct.R * cyAct.R - alpha0 * alpha0);
-                uv1 = new ConcreteGeometry.GeoUnitVector(ptCylAxis, ptInter2);
+                uv1 = new GeoUnitVector(ptCylAxis, ptInter2);
                 uv2 = uvCylAxis.Cross(uv1);
                 if (uv2.Dot(uvProj) < 0) uv2.IJK(-uv2.I, -uv2.J, -uv2.K);
-                pcPoints.Add(new ConcreteGeometry.GeoPoint(
+                pcPoints.Add(new GeoPoint(
                     ptCylAxis.X + beta0 * uv1.I + alpha0 * uv2.I,
                     ptCylAxis.Y + beta0 * uv1.J + alpha0 * uv2.J,
                     ptCylAxis.Z + beta0 * uv1.K + alpha0 * uv2.K));
 
-                ConcreteGeometry.GeoPlane plnPrime = new ConcreteGeometry.GeoPlane();
-                ConcreteGeometry.LeastSquares lsq = new ConcreteGeometry.LeastSquares();
+                GeoPlane plnPrime = new GeoPlane();
+                LeastSquares lsq = new LeastSquares();
                 lsq.Plane(pcPoints, plnPrime);
 
                 if (plnPrime.IsValid)
@@ -92,13 +92,13 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 else
                 {
                     // We have two points on the line of the actual plane.
-                    uv1 = new ConcreteGeometry.GeoUnitVector(pcPoints[0], pcPoints[2]);
+                    uv1 = new GeoUnitVector(pcPoints[0], pcPoints[2]);
 
                     // We need the direction that is normal to that line and the cylinder axis.
                     uv2 = uv1.Cross(uvCylAxis);
 
-                    ConcreteGeometry.GeoPlane plnAct = pln.GetActPlane();
-                    ConcreteGeometry.GeoUnitVector uvActPlane = new ConcreteGeometry.GeoUnitVector(plnAct.I, plnAct.J, plnAct.K);
+                    GeoPlane plnAct = pln.GetActPlane();
+                    GeoUnitVector uvActPlane = new GeoUnitVector(plnAct.I, plnAct.J, plnAct.K);
                     if (uv2.Dot(uvActPlane) < 0) uv2.IJK(-uv2.I, -uv2.J, -uv2.K);
                     plnAct.XYZIJK(pcPoints[2].X, pcPoints[2].Y, pcPoints[2].Z, uv2.I, uv2.J, uv2.K);
                     pln.SetActPlane(plnAct);
@@ -111,7 +111,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
             PrizMetrik.GdtAnalysisSupport.GdtFeatureCollection hFC = ConstructControl(part, theFeat);
             if (hFC.Contains(line))
             {
-                ConcreteGeometry.GeoPointCollection pcPoints = new ConcreteGeometry.GeoPointCollection();
+                GeoPointCollection pcPoints = new GeoPointCollection();
 
                 foreach (GdtFeature hAnnotation in hFC)
                 {
@@ -120,54 +120,54 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         GdtIntersectLine hLine = hAnnotation as GdtIntersectLine;
 
                         GdtVerifiedFeature hVFLine = part.SinglePartToleranceVerification.SortedFeatures[hLine];
-                        ConcreteGeometry.GeoLine glTest = hLine.GetActLine();
-                        ConcreteGeometry.GeoPoint hPt1 = new ConcreteGeometry.GeoPoint(glTest.X, glTest.Y, glTest.Z);
-                        ConcreteGeometry.GeoPoint hPt2 = null;
+                        GeoLine glTest = hLine.GetActLine();
+                        GeoPoint hPt1 = new GeoPoint(glTest.X, glTest.Y, glTest.Z);
+                        GeoPoint hPt2 = null;
                         if (hLine.NomLength > 0)
                         {
-                            ConcreteGeometry.GeoLine hLineNom = hLine.GetNomLine();
-                            ConcreteGeometry.GeoPlane hPlaneTest = new ConcreteGeometry.GeoPlane();
-                            hPt2 = new ConcreteGeometry.GeoPoint(glTest.X, glTest.Y, glTest.Z);
-                            ConcreteGeometry.GeoPoint hPt = hLine.GetNomOrigin();
+                            GeoLine hLineNom = hLine.GetNomLine();
+                            GeoPlane hPlaneTest = new GeoPlane();
+                            hPt2 = new GeoPoint(glTest.X, glTest.Y, glTest.Z);
+                            GeoPoint hPt = hLine.GetNomOrigin();
                             hPlaneTest.XYZIJK(hPt.X, hPt.Y, hPt.Z, hLineNom.I, hLineNom.J, hLineNom.K);
-                            hPt = ConcreteGeometry.GeoPoint.Intersect(glTest, hPlaneTest);
+                            hPt = GeoPoint.Intersect(glTest, hPlaneTest);
                             hPlaneTest.XYZIJK(hPt.X + glTest.I * hLine.NomLength / 2, hPt.Y + glTest.J * hLine.NomLength / 2, hPt.Z + glTest.K * hLine.NomLength / 2,
                                 hLineNom.I, hLineNom.J, hLineNom.K);
-                            hPt1 = ConcreteGeometry.GeoPoint.Intersect(glTest, hPlaneTest);
+                            hPt1 = GeoPoint.Intersect(glTest, hPlaneTest);
                             hPlaneTest.XYZIJK(hPt.X - glTest.I * hLine.NomLength / 2, hPt.Y - glTest.J * hLine.NomLength / 2, hPt.Z - glTest.K * hLine.NomLength / 2,
                                 hLineNom.I, hLineNom.J, hLineNom.K);
-                            hPt2 = ConcreteGeometry.GeoPoint.Intersect(glTest, hPlaneTest);
+                            hPt2 = GeoPoint.Intersect(glTest, hPlaneTest);
                         }
 
                         if (hVFLine.XControls.Count <= 0 || hVFLine.YControls.Count <= 0)
                         {
                             if (!theFeat.Equals(hLine.GetPlaneFeature1().Feature))
                             {
-                                ConcreteGeometry.GeoPlane hPlane = ((hLine.GetPlaneFeature1().Feature as GdtSimplePlane).GetActPlane());
-                                hPt1 = ConcreteGeometry.GeoPoint.Project(hPt1, hPlane);
+                                GeoPlane hPlane = ((hLine.GetPlaneFeature1().Feature as GdtSimplePlane).GetActPlane());
+                                hPt1 = GeoPoint.Project(hPt1, hPlane);
                                 if (hPt2 != null)
-                                    hPt2 = ConcreteGeometry.GeoPoint.Project(hPt2, hPlane);
+                                    hPt2 = GeoPoint.Project(hPt2, hPlane);
                             }
                             else if (!OppositePln.Equals(hLine.GetPlaneFeature2().Feature))
                             {
-                                ConcreteGeometry.GeoPlane hPlane = ((hLine.GetPlaneFeature1().Feature as GdtSimplePlane).GetActPlane());
-                                hPt1 = ConcreteGeometry.GeoPoint.Project(hPt1, hPlane);
+                                GeoPlane hPlane = ((hLine.GetPlaneFeature1().Feature as GdtSimplePlane).GetActPlane());
+                                hPt1 = GeoPoint.Project(hPt1, hPlane);
                                 if (hPt2 != null)
-                                    hPt2 = ConcreteGeometry.GeoPoint.Project(hPt2, hPlane);
+                                    hPt2 = GeoPoint.Project(hPt2, hPlane);
                             }
                             else if (!theFeat.Equals(hLine.GetPlaneFeature2().Feature))
                             {
-                                ConcreteGeometry.GeoPlane hPlane = ((hLine.GetPlaneFeature2().Feature as GdtSimplePlane).GetActPlane());
-                                hPt1 = ConcreteGeometry.GeoPoint.Project(hPt1, hPlane);
+                                GeoPlane hPlane = ((hLine.GetPlaneFeature2().Feature as GdtSimplePlane).GetActPlane());
+                                hPt1 = GeoPoint.Project(hPt1, hPlane);
                                 if (hPt2 != null)
-                                    hPt2 = ConcreteGeometry.GeoPoint.Project(hPt2, hPlane);
+                                    hPt2 = GeoPoint.Project(hPt2, hPlane);
                             }
                             else if (!OppositePln.Equals(hLine.GetPlaneFeature1().Feature))
                             {
-                                ConcreteGeometry.GeoPlane hPlane = ((hLine.GetPlaneFeature2().Feature as GdtSimplePlane).GetActPlane());
-                                hPt1 = ConcreteGeometry.GeoPoint.Project(hPt1, hPlane);
+                                GeoPlane hPlane = ((hLine.GetPlaneFeature2().Feature as GdtSimplePlane).GetActPlane());
+                                hPt1 = GeoPoint.Project(hPt1, hPlane);
                                 if (hPt2 != null)
-                                    hPt2 = ConcreteGeometry.GeoPoint.Project(hPt2, hPlane);
+                                    hPt2 = GeoPoint.Project(hPt2, hPlane);
                             }
                             else // No plane found
                             {
@@ -187,34 +187,34 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 if (pcPoints.Count > 0)
                 {
                     GdtSimplePlane pl = theFeat as GdtSimplePlane;
-                    ConcreteGeometry.GeoPlane plnAct = pl.GetActPlane();
-                    ConcreteGeometry.GeoPlane plnNom = pl.GetNomPlane();
+                    GeoPlane plnAct = pl.GetActPlane();
+                    GeoPlane plnNom = pl.GetNomPlane();
 
                     if (pcPoints.Count > 0)
                     {
-                        ConcreteGeometry.GeoVector uvPlaneAct = new ConcreteGeometry.GeoVector(plnAct.I, plnAct.J, plnAct.K);
-                        ConcreteGeometry.GeoPlane plnPrime = new ConcreteGeometry.GeoPlane();
-                        ConcreteGeometry.GeoLine glPrime = new ConcreteGeometry.GeoLine();
-                        ConcreteGeometry.GeoPoint ptPrime = new ConcreteGeometry.GeoPoint();
-                        ConcreteGeometry.LeastSquares lsq = new ConcreteGeometry.LeastSquares();
+                        GeoVector uvPlaneAct = new GeoVector(plnAct.I, plnAct.J, plnAct.K);
+                        GeoPlane plnPrime = new GeoPlane();
+                        GeoLine glPrime = new GeoLine();
+                        GeoPoint ptPrime = new GeoPoint();
+                        LeastSquares lsq = new LeastSquares();
                         if (lsq.Plane(pcPoints, plnPrime))
                         {
-                            ConcreteGeometry.GeoPoint hPt = ConcreteGeometry.GeoPoint.Project(new ConcreteGeometry.GeoPoint(plnNom.X, plnNom.Y, plnNom.Z), plnPrime);
+                            GeoPoint hPt = GeoPoint.Project(new GeoPoint(plnNom.X, plnNom.Y, plnNom.Z), plnPrime);
 
-                            ConcreteGeometry.GeoVector uv = new ConcreteGeometry.GeoVector(plnPrime.I, plnPrime.J, plnPrime.K);
+                            GeoVector uv = new GeoVector(plnPrime.I, plnPrime.J, plnPrime.K);
                             if (uv.Dot(uvPlaneAct) < 0) uv.IJK(-uv.I, -uv.J, -uv.K);
 
                             plnAct.XYZIJK(hPt.X, hPt.Y, hPt.Z, uv.I, uv.J, uv.K);
                         }
                         else if (lsq.Line(pcPoints, glPrime))
                         {
-                            ConcreteGeometry.GeoVector uv1 = new ConcreteGeometry.GeoVector(glPrime.I, glPrime.J, glPrime.K);
-                            ConcreteGeometry.GeoVector uv2 = uv1.Cross(uvPlaneAct).Cross(uv1);
+                            GeoVector uv1 = new GeoVector(glPrime.I, glPrime.J, glPrime.K);
+                            GeoVector uv2 = uv1.Cross(uvPlaneAct).Cross(uv1);
 
-                            ConcreteGeometry.GeoPlane plnPoint = new ConcreteGeometry.GeoPlane();
+                            GeoPlane plnPoint = new GeoPlane();
                             plnPoint.XYZIJK(glPrime.X, glPrime.Y, glPrime.Z, uv2.I, uv2.J, uv2.K);
 
-                            ConcreteGeometry.GeoPoint hPt = ConcreteGeometry.GeoPoint.Project(new ConcreteGeometry.GeoPoint(plnNom.X, plnNom.Y, plnNom.Z), plnPoint);
+                            GeoPoint hPt = GeoPoint.Project(new GeoPoint(plnNom.X, plnNom.Y, plnNom.Z), plnPoint);
 
                             if (uv2.Dot(uvPlaneAct) < 0) uv2.IJK(-uv2.I, -uv2.J, -uv2.K);
 
@@ -222,9 +222,9 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         }
                         else if (lsq.Point(pcPoints, ptPrime))
                         {
-                            ConcreteGeometry.GeoVector uv = new ConcreteGeometry.GeoVector(ConcreteGeometry.GeoPoint.Project(pcPoints[0], plnAct), pcPoints[0]);
+                            GeoVector uv = new GeoVector(GeoPoint.Project(pcPoints[0], plnAct), pcPoints[0]);
                             double distance = uvPlaneAct.Dot(uv);
-                            ConcreteGeometry.GeoPoint hPt = new ConcreteGeometry.GeoPoint(
+                            GeoPoint hPt = new GeoPoint(
                                 plnAct.X + plnAct.I * distance, plnAct.Y + plnAct.J * distance, plnAct.Z + plnAct.K * distance);
                             plnAct.XYZIJK(hPt.X, hPt.Y, hPt.Z, plnAct.I, plnAct.J, plnAct.K);
                         }
@@ -242,14 +242,14 @@ namespace SolidWorks.ToleranceAnalysisMinMax
             {
                 if (theFeat is GdtSimplePlane)
                 {
-                    ConcreteGeometry.GeoPointCollection pcPoints = new ConcreteGeometry.GeoPointCollection();
+                    GeoPointCollection pcPoints = new GeoPointCollection();
 
                     foreach (GdtFeature hFeature in hFC)
                     {
                         if (hFeature is GdtIntersectPoint)
                         {
                             GdtIntersectPoint hAnPoint = hFeature as GdtIntersectPoint;
-                            ConcreteGeometry.GeoPoint hPt = hAnPoint.GetActPoint();
+                            GeoPoint hPt = hAnPoint.GetActPoint();
                             if (theFeat.Equals(hAnPoint.GetFeature1().Feature))
                             {
                                 pcPoints.Add(hAnPoint.GetActPoint());
@@ -264,11 +264,11 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                     if (pcPoints.Count == 1)
                     {
                         GdtSimplePlane pl = theFeat as GdtSimplePlane;
-                        ConcreteGeometry.GeoPlane plnAct = pl.GetActPlane();
-                        ConcreteGeometry.GeoPoint hPtOld = new ConcreteGeometry.GeoPoint(plnAct.X, plnAct.Y, plnAct.Z);
+                        GeoPlane plnAct = pl.GetActPlane();
+                        GeoPoint hPtOld = new GeoPoint(plnAct.X, plnAct.Y, plnAct.Z);
 
                         plnAct.XYZIJK(pcPoints[0].X, pcPoints[0].Y, pcPoints[0].Z, plnAct.I, plnAct.J, plnAct.K);
-                        ConcreteGeometry.GeoPoint hPtProj = ConcreteGeometry.GeoPoint.Project(hPtOld, plnAct);
+                        GeoPoint hPtProj = GeoPoint.Project(hPtOld, plnAct);
                         plnAct.XYZIJK(hPtProj.X, hPtProj.Y, hPtProj.Z, plnAct.I, plnAct.J, plnAct.K);
                         pl.SetActPlane(plnAct);
                     }
@@ -276,20 +276,20 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                 }
                 else if (theFeat is GdtSimpleCylinder || theFeat is GdtSimpleCone)
                 {
-                    ConcreteGeometry.GeoUnitVector uvCylAxis = new ConcreteGeometry.GeoUnitVector(0.0, 0.0, 1.0);
+                    GeoUnitVector uvCylAxis = new GeoUnitVector(0.0, 0.0, 1.0);
                     if (theFeat is GdtSimpleCylinder)
                     {
-                        ConcreteGeometry.GeoCylinder cyNom = (theFeat as GdtSimpleCylinder).GetNomCylinder();
+                        GeoCylinder cyNom = (theFeat as GdtSimpleCylinder).GetNomCylinder();
                         uvCylAxis.IJK(cyNom.I, cyNom.J, cyNom.K);
                     }
                     else if (theFeat is GdtSimpleCone)
                     {
-                        ConcreteGeometry.GeoCone coNom = (theFeat as GdtSimpleCone).GetNomCone();
+                        GeoCone coNom = (theFeat as GdtSimpleCone).GetNomCone();
                         uvCylAxis.IJK(coNom.I, coNom.J, coNom.K);
                     }
 
-                    ConcreteGeometry.GeoPointCollection pcPoints = new ConcreteGeometry.GeoPointCollection();
-                    ConcreteGeometry.GeoPointCollection pcPntsNom = new ConcreteGeometry.GeoPointCollection();
+                    GeoPointCollection pcPoints = new GeoPointCollection();
+                    GeoPointCollection pcPntsNom = new GeoPointCollection();
                     foreach (GdtFeature o in hFC)
                     {
                         if (o is GdtIntersectPoint)
@@ -304,24 +304,24 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                                     dimensions.Add(o1 as GdtDistanceBetween);
                                 }
                             }
-                            ConcreteGeometry.GeoPoint ptPointNom = hAnPoint.GetNomPoint();
+                            GeoPoint ptPointNom = hAnPoint.GetNomPoint();
 
-                            ConcreteGeometry.GeoUnitVector uvNom = new ConcreteGeometry.GeoUnitVector(hAnPoint.GetNomPoint(), hAnPoint.GetActPoint());
+                            GeoUnitVector uvNom = new GeoUnitVector(hAnPoint.GetNomPoint(), hAnPoint.GetActPoint());
                             if (theFeat.Equals(hAnPoint.GetFeature1().Feature))
                             {
                                 GdtSimplePlane pl2 = hAnPoint.GetFeature2().Feature as GdtSimplePlane;
-                                ConcreteGeometry.GeoPoint hPoint = hAnPoint.GetActPoint();
+                                GeoPoint hPoint = hAnPoint.GetActPoint();
                                 if (pl2 != null)
                                 {
-                                    ConcreteGeometry.GeoPlane plnControl = pl2.GetActPlane();
+                                    GeoPlane plnControl = pl2.GetActPlane();
                                     if (uvNom.IsValid)
                                     {
-                                        ConcreteGeometry.GeoUnitVector uvPredAxis = uvNom.Cross(uvCylAxis).Cross(uvNom);
+                                        GeoUnitVector uvPredAxis = uvNom.Cross(uvCylAxis).Cross(uvNom);
                                         if (uvPredAxis.IsValid)
                                         {
-                                            ConcreteGeometry.GeoLine glPred = new ConcreteGeometry.GeoLine();
+                                            GeoLine glPred = new GeoLine();
                                             glPred.XYZIJK(hPoint.X, hPoint.Y, hPoint.Z, uvPredAxis.I, uvPredAxis.J, uvPredAxis.K);
-                                            hPoint = ConcreteGeometry.GeoPoint.Intersect(glPred, plnControl);
+                                            hPoint = GeoPoint.Intersect(glPred, plnControl);
 
                                             if (hPoint == null)
                                             {
@@ -334,14 +334,14 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                                         GdtDistanceBetween di = dimensions[0];
 
                                         di.ComputeNominal();
-                                        ConcreteGeometry.GeoPoint hpt = hAnPoint.GetNomPoint();
-                                        ConcreteGeometry.GeoUnitVector uv = DistanceBetweenDirectionVector(di);
-                                        ConcreteGeometry.GeoUnitVector uv1 = uv.Cross(uvCylAxis).Cross(uv);
+                                        GeoPoint hpt = hAnPoint.GetNomPoint();
+                                        GeoUnitVector uv = DistanceBetweenDirectionVector(di);
+                                        GeoUnitVector uv1 = uv.Cross(uvCylAxis).Cross(uv);
                                         if (uv1.IsValid)
                                         {
-                                            ConcreteGeometry.GeoLine glPred = new ConcreteGeometry.GeoLine();
+                                            GeoLine glPred = new GeoLine();
                                             glPred.XYZIJK(hpt.X, hpt.Y, hpt.Z, uv1.I, uv1.J, uv1.K);
-                                            hPoint = ConcreteGeometry.GeoPoint.Intersect(glPred, plnControl);
+                                            hPoint = GeoPoint.Intersect(glPred, plnControl);
 
                                             if (hPoint == null)
                                             {
@@ -353,9 +353,9 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                                     {
                                         if (uvCylAxis.IsValid)
                                         {
-                                            ConcreteGeometry.GeoLine glPred = new ConcreteGeometry.GeoLine();
+                                            GeoLine glPred = new GeoLine();
                                             glPred.XYZIJK(hPoint.X, hPoint.Y, hPoint.Z, uvCylAxis.I, uvCylAxis.J, uvCylAxis.K);
-                                            hPoint = ConcreteGeometry.GeoPoint.Intersect(glPred, plnControl);
+                                            hPoint = GeoPoint.Intersect(glPred, plnControl);
 
                                             if (hPoint == null)
                                             {
@@ -371,19 +371,19 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                             else if (theFeat.Equals(hAnPoint.GetFeature2().Feature))
                             {
                                 GdtSimplePlane pl1 = hAnPoint.GetFeature1().Feature as GdtSimplePlane;
-                                ConcreteGeometry.GeoPoint hPoint = hAnPoint.GetActPoint();
+                                GeoPoint hPoint = hAnPoint.GetActPoint();
 
                                 if (pl1 != null)
                                 {
-                                    ConcreteGeometry.GeoPlane plnControl = pl1.GetActPlane();
+                                    GeoPlane plnControl = pl1.GetActPlane();
                                     if (uvNom.IsValid)
                                     {
-                                        ConcreteGeometry.GeoUnitVector uvPredAxis = uvNom.Cross(uvCylAxis).Cross(uvNom);
+                                        GeoUnitVector uvPredAxis = uvNom.Cross(uvCylAxis).Cross(uvNom);
                                         if (uvPredAxis.IsValid)
                                         {
-                                            ConcreteGeometry.GeoLine glPred = new ConcreteGeometry.GeoLine();
+                                            GeoLine glPred = new GeoLine();
                                             glPred.XYZIJK(hPoint.X, hPoint.Y, hPoint.Z, uvPredAxis.I, uvPredAxis.J, uvPredAxis.K);
-                                            hPoint = ConcreteGeometry.GeoPoint.Intersect(glPred, plnControl);
+                                            hPoint = GeoPoint.Intersect(glPred, plnControl);
 
                                             if (hPoint == null)
                                             {
@@ -396,14 +396,14 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                                         GdtDistanceBetween di = dimensions[0];
 
                                         di.ComputeNominal();
-                                        ConcreteGeometry.GeoPoint hpt = hAnPoint.GetNomPoint();
-                                        ConcreteGeometry.GeoUnitVector uv = DistanceBetweenDirectionVector(di);
-                                        ConcreteGeometry.GeoUnitVector uv1 = uv.Cross(uvCylAxis).Cross(uv);
+                                        GeoPoint hpt = hAnPoint.GetNomPoint();
+                                        GeoUnitVector uv = DistanceBetweenDirectionVector(di);
+                                        GeoUnitVector uv1 = uv.Cross(uvCylAxis).Cross(uv);
                                         if (uv1.IsValid)
                                         {
-                                            ConcreteGeometry.GeoLine glPred = new ConcreteGeometry.GeoLine();
+                                            GeoLine glPred = new GeoLine();
                                             glPred.XYZIJK(hpt.X, hpt.Y, hpt.Z, uv1.I, uv1.J, uv1.K);
-                                            hPoint = ConcreteGeometry.GeoPoint.Intersect(glPred, plnControl);
+                                            hPoint = GeoPoint.Intersect(glPred, plnControl);
 
                                             if (hPoint == null)
                                             {
@@ -415,9 +415,9 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                                     {
                                         if (uvCylAxis.IsValid)
                                         {
-                                            ConcreteGeometry.GeoLine glPred = new ConcreteGeometry.GeoLine();
+                                            GeoLine glPred = new GeoLine();
                                             glPred.XYZIJK(hPoint.X, hPoint.Y, hPoint.Z, uvCylAxis.I, uvCylAxis.J, uvCylAxis.K);
-                                            hPoint = ConcreteGeometry.GeoPoint.Intersect(glPred, plnControl);
+                                            hPoint = GeoPoint.Intersect(glPred, plnControl);
 
                                             if (hPoint == null)
                                             {
@@ -438,20 +438,20 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         if (theFeat is GdtSimpleCylinder)
                         {
                             GdtSimpleCylinder hCy = theFeat as GdtSimpleCylinder;
-                            ConcreteGeometry.GeoCylinder cyAct = hCy.GetActCylinder();
-                            uvCylAxis = new ConcreteGeometry.GeoUnitVector(cyAct.I, cyAct.J, cyAct.K);
+                            GeoCylinder cyAct = hCy.GetActCylinder();
+                            uvCylAxis = new GeoUnitVector(cyAct.I, cyAct.J, cyAct.K);
                             if (pcPoints.Count > 1)
-                                uvCylAxis = new ConcreteGeometry.GeoUnitVector(pcPoints[0], pcPoints[1]);
-                            if (uvCylAxis.Dot(new ConcreteGeometry.GeoUnitVector(cyAct.I, cyAct.J, cyAct.K)) < 0) uvCylAxis.IJK(-uvCylAxis.I, -uvCylAxis.J, -uvCylAxis.K);
-                            ConcreteGeometry.GeoCylinder cyNom = hCy.GetNomCylinder();
+                                uvCylAxis = new GeoUnitVector(pcPoints[0], pcPoints[1]);
+                            if (uvCylAxis.Dot(new GeoUnitVector(cyAct.I, cyAct.J, cyAct.K)) < 0) uvCylAxis.IJK(-uvCylAxis.I, -uvCylAxis.J, -uvCylAxis.K);
+                            GeoCylinder cyNom = hCy.GetNomCylinder();
 
-                            ConcreteGeometry.GeoLine glPred = new ConcreteGeometry.GeoLine();
+                            GeoLine glPred = new GeoLine();
                             glPred.XYZIJK(pcPoints[0].X, pcPoints[0].Y, pcPoints[0].Z, uvCylAxis.I, uvCylAxis.J, uvCylAxis.K);
 
-                            ConcreteGeometry.GeoPlane plnPred = new ConcreteGeometry.GeoPlane();
+                            GeoPlane plnPred = new GeoPlane();
                             plnPred.XYZIJK(cyNom.X, cyNom.Y, cyNom.Z, cyNom.I, cyNom.J, cyNom.K);
 
-                            ConcreteGeometry.GeoPoint hPoint = ConcreteGeometry.GeoPoint.Intersect(glPred, plnPred);
+                            GeoPoint hPoint = GeoPoint.Intersect(glPred, plnPred);
 
                             cyAct.XYZIJKR(hPoint.X, hPoint.Y, hPoint.Z, uvCylAxis.I, uvCylAxis.J, uvCylAxis.K, cyAct.R);
 
@@ -460,25 +460,25 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         else if (theFeat is GdtSimpleCone)
                         {
                             GdtSimpleCone hCone = theFeat as GdtSimpleCone;
-                            ConcreteGeometry.GeoCone coAct = hCone.GetActCone();
-                            uvCylAxis = new ConcreteGeometry.GeoUnitVector(coAct.I, coAct.J, coAct.K);
+                            GeoCone coAct = hCone.GetActCone();
+                            uvCylAxis = new GeoUnitVector(coAct.I, coAct.J, coAct.K);
                             if (pcPoints.Count > 1)
-                                uvCylAxis = new ConcreteGeometry.GeoUnitVector(pcPoints[0], pcPoints[1]);
-                            if (uvCylAxis.Dot(new ConcreteGeometry.GeoUnitVector(coAct.I, coAct.J, coAct.K)) < 0) uvCylAxis.IJK(-uvCylAxis.I, -uvCylAxis.J, -uvCylAxis.K);
-                            ConcreteGeometry.GeoCone coNom = hCone.GetNomCone();
-                            ConcreteGeometry.GeoPoint ptNom = new ConcreteGeometry.GeoPoint(coNom.X, coNom.Y, coNom.Z);
+                                uvCylAxis = new GeoUnitVector(pcPoints[0], pcPoints[1]);
+                            if (uvCylAxis.Dot(new GeoUnitVector(coAct.I, coAct.J, coAct.K)) < 0) uvCylAxis.IJK(-uvCylAxis.I, -uvCylAxis.J, -uvCylAxis.K);
+                            GeoCone coNom = hCone.GetNomCone();
+                            GeoPoint ptNom = new GeoPoint(coNom.X, coNom.Y, coNom.Z);
                             double dD1 = ptNom.Distance(pcPntsNom[0]); // NOTE: pcPntsNom[0] is non-empty, because pcPoints.Count>0
                             double dD2 = double.MaxValue;
                             if (pcPntsNom.Count > 1)
                                 dD2 = ptNom.Distance(pcPntsNom[1]);
                             if (dD1 < dD2)
                             {
-                                if (uvCylAxis.Dot(new ConcreteGeometry.GeoUnitVector(ptNom, pcPntsNom[0])) > 0) dD1 = -dD1; // NOTE: pcPntsNom[0] is non-empty, because pcPoints.Count>0
+                                if (uvCylAxis.Dot(new GeoUnitVector(ptNom, pcPntsNom[0])) > 0) dD1 = -dD1; // NOTE: pcPntsNom[0] is non-empty, because pcPoints.Count>0
                                 ptNom.XYZ(pcPoints[0].X + uvCylAxis.I * dD1, pcPoints[0].Y + uvCylAxis.J * dD1, pcPoints[0].Z + uvCylAxis.K * dD1);
                             }
                             else
                             {
-                                if (uvCylAxis.Dot(new ConcreteGeometry.GeoUnitVector(ptNom, pcPntsNom[1])) > 0) dD2 = -dD2; // NOTE: pcPntsNom[1] is non-empty, because pcPntsNom.Count>1
+                                if (uvCylAxis.Dot(new GeoUnitVector(ptNom, pcPntsNom[1])) > 0) dD2 = -dD2; // NOTE: pcPntsNom[1] is non-empty, because pcPntsNom.Count>1
                                 ptNom.XYZ(pcPoints[1].X + uvCylAxis.I * dD2, pcPoints[1].Y + uvCylAxis.J * dD2, pcPoints[1].Z + uvCylAxis.K * dD2);
                             }
                             coAct.XYZIJKA(ptNom.X, ptNom.Y, ptNom.Z, uvCylAxis.I, uvCylAxis.J, uvCylAxis.K, coAct.FullAngle);
@@ -503,26 +503,26 @@ namespace SolidWorks.ToleranceAnalysisMinMax
             }
         }
 
-        internal static void MoveConstructedBestfitPlane(TaPart part, PrizMetrik.GdtAnalysis.GdtBestfitPlane plane, PrizMetrik.GdtAnalysis.GdtFeature theFeat, out ConcreteGeometry.GeoTransform trf)
+        internal static void MoveConstructedBestfitPlane(TaPart part, PrizMetrik.GdtAnalysis.GdtBestfitPlane plane, PrizMetrik.GdtAnalysis.GdtFeature theFeat, out GeoTransform trf)
         {
-            trf = new ConcreteGeometry.GeoTransform();
+            trf = new GeoTransform();
             PrizMetrik.GdtAnalysisSupport.GdtFeatureCollection hFC = ConstructControl(part, theFeat);
             if (hFC.Contains(plane))
             {
                 if (theFeat is GdtSimplePlane)
                 {
                     GdtSimplePlane pl = theFeat as GdtSimplePlane;
-                    ConcreteGeometry.GeoPlane plnAct = plane.GetActPlane();
-                    ConcreteGeometry.GeoPlane plnNom = pl.GetNomPlane();
-                    ConcreteGeometry.GeoPlane plnPl = pl.GetActPlane();
+                    GeoPlane plnAct = plane.GetActPlane();
+                    GeoPlane plnNom = pl.GetNomPlane();
+                    GeoPlane plnPl = pl.GetActPlane();
 
-                    ConcreteGeometry.GeoLine glPred = new ConcreteGeometry.GeoLine();
-                    ConcreteGeometry.GeoVector uvNom = new ConcreteGeometry.GeoVector(plnNom.I, plnNom.J, plnNom.K);
+                    GeoLine glPred = new GeoLine();
+                    GeoVector uvNom = new GeoVector(plnNom.I, plnNom.J, plnNom.K);
 
                     glPred.XYZIJK(plnNom.X, plnNom.Y, plnNom.Z, plnNom.I, plnNom.J, plnNom.K);
-                    ConcreteGeometry.GeoPoint ptInter = ConcreteGeometry.GeoPoint.Intersect(glPred, plnAct);
+                    GeoPoint ptInter = GeoPoint.Intersect(glPred, plnAct);
 
-                    ConcreteGeometry.GeoVector uv0 = new ConcreteGeometry.GeoVector(plnAct.I, plnAct.J, plnAct.K);
+                    GeoVector uv0 = new GeoVector(plnAct.I, plnAct.J, plnAct.K);
                     if (uvNom.Dot(uv0) < 0) uv0.IJK(-uv0.I, -uv0.J, -uv0.K);
                     plnPl.XYZIJK(ptInter.X, ptInter.Y, ptInter.Z, uv0.I, uv0.J, uv0.K);
 
