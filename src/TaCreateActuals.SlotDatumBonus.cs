@@ -499,36 +499,36 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                             fromPatterns.Add(feat);
                         }
                     }
+                }
 
-                    // Go to the next feature of tolerance in the datums
-                    if (tolerance3 is GdtPosition ||
-                        tolerance3 is GdtCompositePosition ||
-                        tolerance3 is GdtProfile)
+                // Go to the next feature of tolerance in the datums
+                if (tolerance3 is GdtPosition ||
+                    tolerance3 is GdtCompositePosition ||
+                    tolerance3 is GdtProfile)
+                {
+                    // Add any patterns to the third position contol
+                    if (tolerance3.Feature is GdtPattern)
                     {
-                        // Add any patterns to the third position contol
-                        if (tolerance3.Feature is GdtPattern)
+                        bool found = false;
+                        for (int j = 0; !found && j < fromPatterns.Count; j++)
                         {
-                            bool found = false;
-                            for (int j = 0; !found && j < fromPatterns.Count; j++)
+                            // Don't add if the pattern was already added
+                            if (fromPatterns[j].Feature.Equals(tolerance3.Feature))
                             {
-                                // Don't add if the pattern was already added
-                                if (fromPatterns[j].Feature.Equals(tolerance3.Feature))
-                                {
-                                    found = true;
-                                }
+                                found = true;
                             }
+                        }
 
-                            // Add if the pattern is not already there
-                            if (!found)
-                            {
-                                TaAssemblyFeature feat = new TaAssemblyFeature();
-                                feat.Feature = tolerance3.Feature;
-                                feat.MovementDistance = -movedist;
-                                feat.NominalShift = nominalShift;
-                                feat.OriginTransform = trf;
-                                feat.Movement = movement;
-                                fromPatterns.Add(feat);
-                            }
+                        // Add if the pattern is not already there
+                        if (!found)
+                        {
+                            TaAssemblyFeature feat = new TaAssemblyFeature();
+                            feat.Feature = tolerance3.Feature;
+                            feat.MovementDistance = -movedist;
+                            feat.NominalShift = nominalShift;
+                            feat.OriginTransform = trf;
+                            feat.Movement = movement;
+                            fromPatterns.Add(feat);
                         }
                     }
                 }
