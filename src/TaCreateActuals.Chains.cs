@@ -110,7 +110,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         }
                     }
                 }
-                if (((from[fromMatchIndex] is GdtPattern)) && ((to[toMatchIndex]).Equals(from[fromMatchIndex])))
+                if (fromMatchIndex > 0 && toMatchIndex > 0 && ((from[fromMatchIndex] is GdtPattern)) && ((to[toMatchIndex]).Equals(from[fromMatchIndex])))
                 {
                     Boolean flag = true;
                     for (int i = 0; flag && i < toChain.Count; i++)
