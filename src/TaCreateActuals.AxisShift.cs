@@ -1212,6 +1212,7 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                                 if (s != 0.0 && feature.SizeDimension != null)
                                     additionalControls.Add(feature.SizeDimension);
                                 howmuch = (composite.ToleranceLowerTier + s) / 2.0;
+                                movement.IJK(maxdir.I * howmuch, maxdir.J * howmuch, maxdir.K * howmuch);
                             }
                         }
                         else // Shift extreme member to datum measured direction, applying shifting in datum.
