@@ -1166,9 +1166,9 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         {
                             useDir = P2Direction;
                             trf = ComputeTransform(P2.OriginFeature, P2Direction, true, distBetweenOrigin);
-                            movement.IJK(useDir.I * hlf1, useDir.J * hlf1, useDir.K * hlf1);
+                            movement.IJK(useDir.I * hlf, useDir.J * hlf, useDir.K * hlf);
                             nomshift = usedMid;
-                            howmuch = hlf1;
+                            howmuch = hlf;
                         }
                         if (!isFrom)
                         {
@@ -1322,9 +1322,9 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         {
                             useDir = P2Direction;
                             trf = ComputeTransform(P2.OriginFeature, P2Direction, true, distBetweenOrigin);
-                            movement.IJK(useDir.I * hlf1, useDir.J * hlf1, useDir.K * hlf1);
+                            movement.IJK(useDir.I * hlf, useDir.J * hlf, useDir.K * hlf);
                             nomshift = usedMid;
-                            howmuch = hlf1;
+                            howmuch = hlf;
                         }
                         if (!isFrom)
                         {
