@@ -29,7 +29,7 @@ namespace ToleranceAnalysisMinMax.Tests
             TaPart second = Blocks.Block("Block2", 10);
             Blocks.StackOn(second, first);
             TaMeasurement measurement = Blocks.Height(first, second);
-            measurement.Direction = new GeoUnitVector(0, 0.6, 0.8);
+            measurement.Direction = new GeoUnitVector(0.36, 0.48, 0.8);
             CultureInfo culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             TaTraceReader reader;
@@ -55,7 +55,8 @@ namespace ToleranceAnalysisMinMax.Tests
             TaMeasurement read = reader.Measurement;
             Assert.Same(top, read.ToFeature);
             Assert.Same(((TaPart)parts[0]).Part.Features["Bottom"], read.FromFeature);
-            Assert.Equal(0.6, read.Direction.J, 12);
+            Assert.Equal(0.36, read.Direction.I, 12);
+            Assert.Equal(0.48, read.Direction.J, 12);
             Assert.Equal(0.8, read.Direction.K, 12);
         }
 
