@@ -1166,6 +1166,8 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         {
                             useDir = P2Direction;
                             trf = ComputeTransform(P2.OriginFeature, P2Direction, true, distBetweenOrigin);
+                            if (useDir.IsValid && P2Direction.Dot(direction) < 0)
+                                useDir.IJK(useDir.I * -1, useDir.J * -1, useDir.K * -1);
                             movement.IJK(useDir.I * hlf, useDir.J * hlf, useDir.K * hlf);
                             nomshift = usedMid;
                             howmuch = hlf;
@@ -1322,6 +1324,8 @@ namespace SolidWorks.ToleranceAnalysisMinMax
                         {
                             useDir = P2Direction;
                             trf = ComputeTransform(P2.OriginFeature, P2Direction, true, distBetweenOrigin);
+                            if (useDir.IsValid && P2Direction.Dot(direction) < 0)
+                                useDir.IJK(useDir.I * -1, useDir.J * -1, useDir.K * -1);
                             movement.IJK(useDir.I * hlf, useDir.J * hlf, useDir.K * hlf);
                             nomshift = usedMid;
                             howmuch = hlf;
