@@ -118,16 +118,18 @@ namespace ToleranceAnalysisMinMax.Tests
         {
             GdtPart part = new GdtPart();
             part.Name = "Plate";
-            string[] names = { "Bottom", "Left", "Front" };
-            string[] datums = { "A", "B", "C" };
-            for (int i = 0; i < 3; i++)
-            {
-                GdtDatum datum = new GdtDatum();
-                datum.Name = datums[i];
-                datum.Feature = Plane(part, names[i], 0, i == 1 ? -1 : 0, i == 2 ? -1 : 0, i == 0 ? -1 : 0);
-                part.Annotations.Add(datum);
-            }
+            Datum(part, "A", Plane(part, "Bottom", 0, 0, 0, -1));
+            Datum(part, "B", Plane(part, "Left", 0, -1, 0, 0));
+            Datum(part, "C", Plane(part, "Front", 0, 0, -1, 0));
             return part;
+        }
+
+        private static void Datum(GdtPart part, string name, GdtFeature feature)
+        {
+            GdtDatum datum = new GdtDatum();
+            datum.Name = name;
+            datum.Feature = feature;
+            part.Annotations.Add(datum);
         }
 
         private static GdtPlane Plane(GdtPart part, string name, double x, double i, double j, double k)
